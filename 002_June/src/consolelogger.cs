@@ -20,7 +20,7 @@ namespace TALLADEX.Adapter
                 // Always write this log message if it was requested with 'Always' option.
                 // If '<None>' option was passed and logging was disabled in the settings, do nothing.
                 // If '<None>' option was passed and logging is enabled in the settings, write to log.
-                if ((logOptions & LogOptions.IMustReallyShowThisMessageNoMatterWhat) == LogOptions.IMustReallyShowThisMessageNoMatterWhat
+                if ((logOptions & LogOptions.Force) == LogOptions.Force
                     || configuration == null
                     || logLevel <= configuration.LogLevel)
                 {
