@@ -116,6 +116,19 @@ namespace TALLADEX.Tests
         }
 
         [Fact]
+        public void ReadsHistoricalDataWhenTheRangeHoldsOneSample()
+        {
+            var plant = Plant(Node("Unit", Tag("Level", -3600, 1.0, -250, 2.0), Tag("Phase", -3600, "heat", -250, "hold")));
+            using var server = new PlantServer(plant);
+            using var connection = new Connection(server.Name);
+
+            object[][] rows = ReadHistorical(connection, Find(connection.GetNode(0), "Unit"), DateTime.UtcNow.AddSeconds(-400), 4);
+
+            Assert.Equal(new object[] { 1.0, 1.0, 2.0, 2.0 }, Column(rows, 0));
+            Assert.Equal(new object[] { "heat", "heat", "hold", "hold" }, Column(rows, 1));
+        }
+
+        [Fact]
         public void ReadsAgainAfterTheTokenExpires()
         {
             var plant = Plant(Node("Unit", Tag("Level", -1000, 1.0, -300, 3.0, -100, 4.0)));

@@ -356,16 +356,15 @@ namespace TALLADEX.Adapter
                                 }
                                 while (true)
                                 {
-                                    if (k == counter4 - 1)
+                                    DateTime sampleTimestamp1 = DateTime.ParseExact((string)jsonResponse["ObjectList"][j]["Values"][k]["Timestamp"], "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                    if (k == counter4 - 1 && DateTime.Compare(sampleTimestamp1, dt_TimeStamp3) <= 0)
                                     {
                                         string str_value = (string)jsonResponse["ObjectList"][j]["Values"][k]["Value"];
-                                        row[tag.Value] = this.ToDouble(str_value);
+                                        row[tag.Value] = (int)jsonResponse["ObjectList"][j]["Values"][k]["ValueType"] <= 2 ? (object)this.ToDouble(str_value) : str_value;
                                         dt_TimeStamp3.Add(interval);
                                         break;
                                     }
 
-                                    DateTime sampleTimestamp1 = DateTime.ParseExact((string)jsonResponse["ObjectList"][j]["Values"][k]["Timestamp"], "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                                    DateTime sampleTimestamp2 = DateTime.ParseExact((string)jsonResponse["ObjectList"][j]["Values"][k + 1]["Timestamp"], "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                                     //No values before this time
                                     if (DateTime.Compare(sampleTimestamp1, dt_TimeStamp3) > 0)
                                     {
@@ -410,6 +409,7 @@ namespace TALLADEX.Adapter
                                         break;
                                     }
                                     //Step value step span
+                                    DateTime sampleTimestamp2 = DateTime.ParseExact((string)jsonResponse["ObjectList"][j]["Values"][k + 1]["Timestamp"], "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                                     if (DateTime.Compare(sampleTimestamp1, dt_TimeStamp3) <= 0 && DateTime.Compare(sampleTimestamp2, dt_TimeStamp3) > 0)
                                     {
                                         string str_value = (string)jsonResponse["ObjectList"][j]["Values"][k]["Value"];
