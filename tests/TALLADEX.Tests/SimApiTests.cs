@@ -25,6 +25,11 @@ namespace TALLADEX.Tests
             throw new Exception("no node " + name);
         }
 
+        private static SimApiModule.Node* UnitNode(simapi2_connection_struct* hConnection)
+        {
+            return Child(&Child(&Child(&SimApiModule.GetConnection(hConnection)->nodes, "root")->nodes, "Plant")->nodes, "Unit");
+        }
+
         private static simapi2_tag_struct*[] Tags(SimApiModule.Node* node)
         {
             var tags = new simapi2_tag_struct*[node->tags._Mylast - node->tags._Myfirst];
@@ -53,8 +58,7 @@ namespace TALLADEX.Tests
             Assert.Equal(simapi2_status_enum.Success, Open(server.Name, &hConnection));
 
             SimApiModule.Connection* connection = SimApiModule.GetConnection(hConnection);
-            SimApiModule.Node* unit = Child(&Child(&Child(&connection->nodes, "root")->nodes, "Plant")->nodes, "Unit");
-            simapi2_tag_struct*[] tags = Tags(unit);
+            simapi2_tag_struct*[] tags = Tags(UnitNode(hConnection));
             Assert.Equal(2, tags.Length);
             Assert.Equal("Level", SimApiModule.TagRootGet(&SimApiModule.GetTag(tags[0])->root).GetName());
             Assert.Equal("Phase", SimApiModule.TagRootGet(&SimApiModule.GetTag(tags[1])->root).GetName());
@@ -70,7 +74,7 @@ namespace TALLADEX.Tests
             using var server = Unit();
             simapi2_connection_struct* hConnection;
             Open(server.Name, &hConnection);
-            simapi2_tag_struct*[] tags = Tags(Child(&Child(&Child(&SimApiModule.GetConnection(hConnection)->nodes, "root")->nodes, "Plant")->nodes, "Unit"));
+            simapi2_tag_struct*[] tags = Tags(UnitNode(hConnection));
             simapi2_vector_struct* hVector;
             int timeObservation = (int)SimApiModule.ManagedTimeToUnixTime(DateTime.UtcNow) - 200;
 
@@ -91,7 +95,7 @@ namespace TALLADEX.Tests
             using var server = Unit();
             simapi2_connection_struct* hConnection;
             Open(server.Name, &hConnection);
-            simapi2_tag_struct*[] tags = Tags(Child(&Child(&Child(&SimApiModule.GetConnection(hConnection)->nodes, "root")->nodes, "Plant")->nodes, "Unit"));
+            simapi2_tag_struct*[] tags = Tags(UnitNode(hConnection));
             simapi2_vector_struct* hVector;
 
             fixed (byte* szBatch = Encoding.UTF8.GetBytes("Filling\0"))
