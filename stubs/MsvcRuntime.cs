@@ -65,7 +65,7 @@ namespace std
 
 namespace b
 {
-    internal enum Progress { NotStarted, Started, Finished }
+    internal enum Progress { NotStarted }
 
     internal class ModuleLoadException : Exception
     {
@@ -76,8 +76,7 @@ namespace b
     internal class ModuleLoadExceptionHandlerException : ModuleLoadException
     {
         public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException)
-            : base(message, innerException) { NestedException = nestedException; }
-        public Exception NestedException { get; }
+            : base(message, innerException) { }
     }
 
     internal sealed class ModuleUninitializer
@@ -102,7 +101,7 @@ unsafe partial class SimApiModule
     internal struct _s__ThrowInfo { }
     internal struct __std_exception_data { }
     internal struct _EXCEPTION_POINTERS { }
-    internal enum __scrt_native_startup_state { uninitialized, initializing, initialized }
+    internal enum __scrt_native_startup_state { uninitialized }
 
     #region std::string
 

@@ -86,8 +86,9 @@ unsafe class SimApiHost
         for (ulong i = 0; i < (ulong)(nodes->_Mylast - nodes->_Myfirst); i++)
         {
             SimApiModule.Node* node = SimApiModule.NodePtrGet(SimApiModule.NodePtrVectorAt(nodes, i));
-            string path = parent + SimApiModule.NodeRootGet(&node->root).GetName();
-            Console.WriteLine("{0}{1}", indent, SimApiModule.NodeRootGet(&node->root).GetName());
+            string nodeName = SimApiModule.NodeRootGet(&node->root).GetName();
+            Console.WriteLine("{0}{1}", indent, nodeName);
+            string path = parent + nodeName;
             for (ulong j = 0; j < (ulong)(node->tags._Mylast - node->tags._Myfirst); j++)
             {
                 SimApiModule.Tag* tag = SimApiModule.TagPtrGet(SimApiModule.TagPtrVectorAt(&node->tags, j));
