@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
 using TALLADEX.Adapter;
 using TALLADEX.Base;
 using Xunit;
@@ -25,6 +29,34 @@ namespace TALLADEX.Tests
             Assert.Equal(name, loaded.Name);
             Assert.Equal(saved.ToString(), loaded.ToString());
             Assert.Equal("s3cret-dough", loaded.Password);
+
+            // Stored under this install's key with a new vector each time, not under the key the binary holds.
+            string stored = StoredPassword(name);
+            saved.Save();
+            Assert.NotEqual(stored, StoredPassword(name));
+            byte[] bytes = Convert.FromBase64String(stored);
+            string withBinaryKey;
+            try { withBinaryKey = Encoding.UTF8.GetString(BinaryKey(false).TransformFinalBlock(bytes, 0, bytes.Length)); }
+            catch (CryptographicException) { withBinaryKey = null; }
+            Assert.NotEqual("s3cret-dough", withBinaryKey);
+
+            // A password stored under the binary's key before still loads.
+            byte[] plain = Encoding.UTF8.GetBytes("s3cret-dough");
+            string file = DataFolder.File(name, ".xml");
+            File.WriteAllText(file, File.ReadAllText(file).Replace(StoredPassword(name),
+                Convert.ToBase64String(BinaryKey(true).TransformFinalBlock(plain, 0, plain.Length))));
+            Assert.Equal("s3cret-dough", Configuration.Load(name).Password);
+        }
+
+        private static string StoredPassword(string name)
+        {
+            return Regex.Match(File.ReadAllText(DataFolder.File(name, ".xml")), "<Password>(.*)</Password>").Groups[1].Value;
+        }
+
+        private static ICryptoTransform BinaryKey(bool encrypt)
+        {
+            byte[] Field(string field) => (byte[])typeof(SimplerAES).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return encrypt ? Aes.Create().CreateEncryptor(Field("key"), Field("vector")) : Aes.Create().CreateDecryptor(Field("key"), Field("vector"));
         }
 
         [Theory]

@@ -9,6 +9,7 @@ namespace TALLADEX.Adapter
 {
     sealed class SimplerAES
     {
+        // the 256-bit key that passwords were stored with before each install had its own; now only read
         // placeholder: supply the real 256-bit key
         private static readonly byte[] key = new byte[]
         {
@@ -18,6 +19,7 @@ namespace TALLADEX.Adapter
             0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
         };
 
+        // the 128-bit initialization vector that went with that key; now only read
         // placeholder: supply the real 128-bit initialization vector
         private static readonly byte[] vector =
         {
@@ -35,12 +37,35 @@ namespace TALLADEX.Adapter
 
         public byte[] Encrypt(byte[] buffer) {
             AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
-            return Transform(buffer, aes.CreateEncryptor(key, vector));
+            byte[] iv = RandomNumberGenerator.GetBytes(vector.Length); // a new vector each time, stored in front
+            return [.. iv, .. Transform(buffer, aes.CreateEncryptor(InstallKey(), iv))];
         }
 
         public byte[] Decrypt(byte[] buffer) {
             AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
+            if (buffer.Length > vector.Length) {
+                try {
+                    return Transform(buffer[vector.Length..], aes.CreateDecryptor(InstallKey(), buffer[..vector.Length]));
+                } catch (CryptographicException) {
+                    // stored before this install had its own key: read with the former key below
+                }
+            }
             return Transform(buffer, aes.CreateDecryptor(key, vector));
+        }
+
+        // this install's own key, made at first use in the data folder
+        private static byte[] InstallKey() {
+            string path = Misc.GetFilePath("TALLADEX.key");
+            if (!File.Exists(path)) {
+                string made = path + "." + Guid.NewGuid().ToString("N");
+                File.WriteAllBytes(made, RandomNumberGenerator.GetBytes(key.Length));
+                try {
+                    File.Move(made, path);
+                } catch (IOException) {
+                    File.Delete(made); // another process made it first
+                }
+            }
+            return File.ReadAllBytes(path);
         }
 
         private byte[] Transform(byte[] buffer, ICryptoTransform transform) {
