@@ -35,35 +35,35 @@ internal enum simapi2_value_type_enum
 unsafe partial class SimApiModule
 {
     // The GCHandle of the adapter's Connection, of an INode and of an ITag.
-    internal struct de { internal void* _Handle; }
-    internal struct dj { internal void* _Handle; }
-    internal struct dk { internal void* _Handle; }
+    internal struct ConnectionRoot { internal void* _Handle; }
+    internal struct NodeRoot { internal void* _Handle; }
+    internal struct TagRoot { internal void* _Handle; }
 
     [StructLayout(LayoutKind.Sequential, Size = 32)]
     internal struct Connection
     {
-        internal de root;
-        internal std.dh nodes;
+        internal ConnectionRoot root;
+        internal std.NodePtrVector nodes;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 128)]
     internal struct Node
     {
-        internal dj root;
-        internal std.dh nodes;
-        internal std.di tags;
+        internal NodeRoot root;
+        internal std.NodePtrVector nodes;
+        internal std.TagPtrVector tags;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 88)]
     internal struct Tag
     {
-        internal dk root;
+        internal TagRoot root;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     internal struct Vector
     {
-        internal std.dm items;
+        internal std.ItemVector items;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 48)]
@@ -71,36 +71,36 @@ unsafe partial class SimApiModule
     {
         internal int type;
         internal double value;
-        internal std.cq text;
+        internal std.basic_string text;
     }
 
     internal struct Matrix
     {
-        internal std.dl vectors;
+        internal std.VectorArray vectors;
     }
 
     #region Destructors
 
-    internal static void aqd(Connection* t)
+    internal static void ConnectionDestruct(Connection* t)
     {
         ConnectionRootGet(&t->root).Dispose();
         ConnectionRootFree(&t->root);
         NodePtrVectorDestroy(&t->nodes);
     }
 
-    internal static void avf(Node* t)
+    internal static void NodeDestruct(Node* t)
     {
         TagPtrVectorDestroy(&t->tags);
         NodePtrVectorDestroy(&t->nodes);
         NodeRootFree(&t->root);
     }
 
-    internal static void ave(Tag* t)
+    internal static void TagDestruct(Tag* t)
     {
         TagRootFree(&t->root);
     }
 
-    internal static void* avb(Matrix* t, uint __exflag)
+    internal static void* MatrixScalarDelete(Matrix* t, uint __exflag)
     {
         VectorArrayDestroy(&t->vectors);
         if ((__exflag & 1u) != 0u)
@@ -178,7 +178,7 @@ unsafe partial class SimApiModule
     #region Helper Functions
 
     // A native Node for the adapter's node, with a native Node for each sub-node and a native Tag for each tag.
-    internal static void NodeCreate(std.dh* nodes, TALLADEX.Base.INode inode)
+    internal static void NodeCreate(std.NodePtrVector* nodes, TALLADEX.Base.INode inode)
     {
         var node = (Node*)@new((ulong)sizeof(Node));
         *node = default;
@@ -190,11 +190,11 @@ unsafe partial class SimApiModule
             var tag = (Tag*)@new((ulong)sizeof(Tag));
             *tag = default;
             TagRootSet(&tag->root, inode.GetTag(i));
-            std.df tagPtr;
+            std.TagPtr tagPtr;
             TagPtrVectorPushBack(&node->tags, TagPtrInit(&tagPtr, tag));
         }
 
-        std.dg nodePtr;
+        std.NodePtr nodePtr;
         NodePtrVectorPushBack(nodes, NodePtrInit(&nodePtr, node));
     }
 
@@ -225,7 +225,7 @@ unsafe partial class SimApiModule
             {
                 item->type = (int)simapi2_value_type_enum.String;
                 fixed (byte* szText = Encoding.UTF8.GetBytes(text + "\0"))
-                    asz(&item->text, (sbyte*)szText);
+                    StringConstruct(&item->text, (sbyte*)szText);
             }
         }
         return (CppVector*)vector;

@@ -11,7 +11,7 @@ using CppTag = simapi2_tag_struct;
 using CppNode = simapi2_node_struct;
 using CppVector = simapi2_vector_struct;
 using CppString = simapi2_string_struct;
-using String = std.cq;
+using String = std.basic_string;
 using TimeObservation = System.Int32;
 using TimeUnix = System.Int64;
 using TimeManaged = System.DateTime;
@@ -63,17 +63,17 @@ unsafe partial class SimApiModule
     [FixedAddressValueType]
     internal static int s_uninitialized;
     [FixedAddressValueType]
-    internal static b.Progress s_initializedVtables;
+    internal static CrtImplementationDetails.Progress s_initializedVtables;
     [FixedAddressValueType]
-    internal static b.Progress s_initializedPerProcess;
+    internal static CrtImplementationDetails.Progress s_initializedPerProcess;
     [FixedAddressValueType]
     internal static int s_initialized;
     [FixedAddressValueType]
     internal static bool s_isDefaultDomainInitialized;
     [FixedAddressValueType]
-    internal static b.Progress s_initializedNative;
+    internal static CrtImplementationDetails.Progress s_initializedNative;
     [FixedAddressValueType]
-    internal static b.Progress s_initializedPerAppDomain;
+    internal static CrtImplementationDetails.Progress s_initializedPerAppDomain;
     [FixedAddressValueType]
     internal static delegate*<void>* __onexitend_app_domain;
     [FixedAddressValueType]
@@ -312,7 +312,7 @@ unsafe partial class SimApiModule
 
     internal static TimeUnix simapi2_connectionGetTimeCurrent(Connection* hConnection)
     {
-        var conn = ConnectionRootGet((de*)hConnection);
+        var conn = ConnectionRootGet((ConnectionRoot*)hConnection);
         var dt = conn.GetCurrentTime();
         return ManagedTimeToUnixTime(dt);
     }
@@ -376,7 +376,7 @@ unsafe partial class SimApiModule
     {
         if (hConnection != null)
         {
-            aqd((Connection*)hConnection);
+            ConnectionDestruct((Connection*)hConnection);
             delete(hConnection, 32);
         }
 
@@ -385,7 +385,7 @@ unsafe partial class SimApiModule
 
     internal static void* ConnectionScalarDelete(Connection* t, uint __exflag)
     {
-        aqd(t);
+        ConnectionDestruct(t);
         if ((__exflag & 1u) != 0u)
             delete(t, 32);
         return t;
@@ -433,7 +433,7 @@ unsafe partial class SimApiModule
         var vector = (Vector*)hVector;
         if (hVector != null)
         {
-            aui((std.dm*)(hVector));
+            ItemVectorTidy((std.ItemVector*)(hVector));
             delete(hVector, 24);
         }
 
@@ -443,7 +443,7 @@ unsafe partial class SimApiModule
     internal static void* VectorScalarDelete(
         Vector* t, uint __exflag)
     {
-        aui((std.dm*)t);
+        ItemVectorTidy((std.ItemVector*)t);
         if ((__exflag & 1u) != 0u)
             delete(t, 24);
         return t;
@@ -451,7 +451,7 @@ unsafe partial class SimApiModule
 
     internal static void VectorDestruct(Vector* __this)
     {
-        aui((std.dm*)__this);
+        ItemVectorTidy((std.ItemVector*)__this);
     }
 
     internal static simapi2_status_enum simapi2_stringCreate(sbyte* szString, CppString** phString)
@@ -465,7 +465,7 @@ unsafe partial class SimApiModule
         String* result;
         try
         {
-            if (cppString != null) { result = asz(cppString, szString); success = true; }
+            if (cppString != null) { result = StringConstruct(cppString, szString); success = true; }
             else { result = null; success = true; }
         }
         finally
@@ -485,21 +485,21 @@ unsafe partial class SimApiModule
     #region Native containers and managed handles
 
     internal static Matrix* MatrixPtrGet(
-        std.dc* __this)
+        std.MatrixPtr* __this)
     {
         return *(Matrix**)__this;
     }
 
     internal static void MatrixPtrDestroy(
-        std.dc* hMatrix)
+        std.MatrixPtr* hMatrix)
     {
         var t = *(Matrix**)hMatrix;
         if (t != null)
-            avb(t, 1u);
+            MatrixScalarDelete(t, 1u);
     }
 
     [SecuritySafeCritical]
-    internal static TALLADEX.Adapter.Connection ConnectionRootGet(de* t)
+    internal static TALLADEX.Adapter.Connection ConnectionRootGet(ConnectionRoot* t)
     {
         var hGCHandle = new IntPtr(*(void**)t);
         var handle = (GCHandle)hGCHandle;
@@ -509,7 +509,7 @@ unsafe partial class SimApiModule
     }
 
     [SecuritySafeCritical]
-    internal static TALLADEX.Adapter.Connection ConnectionRootDeref(de* t)
+    internal static TALLADEX.Adapter.Connection ConnectionRootDeref(ConnectionRoot* t)
     {
         var hGCHandle = new IntPtr(*(void**)t);
         var handle = (GCHandle)hGCHandle;
@@ -520,7 +520,7 @@ unsafe partial class SimApiModule
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void ConnectionRootFree(de* t)
+    internal static void ConnectionRootFree(ConnectionRoot* t)
     {
         var hGCHandle = new IntPtr(*(void**)t);
         var handle = (GCHandle)hGCHandle;
@@ -528,7 +528,7 @@ unsafe partial class SimApiModule
         (*(void**)t) = null;
     }
 
-    internal static de* ConnectionRootSet(de* __this, TALLADEX.Adapter.Connection anonymous_0)
+    internal static ConnectionRoot* ConnectionRootSet(ConnectionRoot* __this, TALLADEX.Adapter.Connection anonymous_0)
     {
         var hGCHandle = GCHandle.Alloc(anonymous_0);
         var handle = (IntPtr)hGCHandle;
@@ -537,77 +537,77 @@ unsafe partial class SimApiModule
     }
 
     internal static Tag* TagPtrGet(
-        std.df* __this)
+        std.TagPtr* __this)
     {
         return *(Tag**)__this;
     }
 
     internal static void TagPtrDestroy(
-        std.df* __this)
+        std.TagPtr* __this)
     {
         Tag* __ptr = *(Tag**)__this;
         if (__ptr != null)
         {
-            ave(__ptr);
+            TagDestruct(__ptr);
             delete(__ptr, 88);
         }
     }
 
     internal static Node* NodePtrGet(
-        std.dg* __this)
+        std.NodePtr* __this)
     {
         return *(Node**)__this;
     }
 
     internal static void NodePtrDestroy(
-        std.dg* __this)
+        std.NodePtr* __this)
     {
         Node* __ptr = *(Node**)__this;
         if (__ptr != null)
         {
-            avf(__ptr);
+            NodeDestruct(__ptr);
             delete(__ptr, 128);
         }
     }
 
-    internal static std.dg* NodePtrVectorAt(std.dh* t, ulong _Pos)
+    internal static std.NodePtr* NodePtrVectorAt(std.NodePtrVector* t, ulong _Pos)
     {
-        return (std.dg*)(*(byte**)t + _Pos * 8ul);
+        return (std.NodePtr*)(*(byte**)t + _Pos * 8ul);
     }
 
     internal static void NodePtrVectorPushBack(
-        std.dh* __this,
-        std.dg* _Val)
+        std.NodePtrVector* __this,
+        std.NodePtr* _Val)
     {
-        arg(__this, _Val);
+        NodePtrVectorEmplaceBack(__this, _Val);
     }
 
-    internal static void NodePtrVectorDestroy(std.dh* __this)
+    internal static void NodePtrVectorDestroy(std.NodePtrVector* __this)
     {
-        atm(__this);
+        NodePtrVectorTidy(__this);
     }
 
-    internal static std.df* TagPtrVectorAt(std.di* t,
+    internal static std.TagPtr* TagPtrVectorAt(std.TagPtrVector* t,
         ulong _Pos)
     {
-        return (std.df*)(*(byte**)t + _Pos * 8ul);
+        return (std.TagPtr*)(*(byte**)t + _Pos * 8ul);
     }
 
     internal static void TagPtrVectorPushBack(
-        std.di* __this,
-        std.df* _Val)
+        std.TagPtrVector* __this,
+        std.TagPtr* _Val)
     {
-        aro(__this, _Val);
+        TagPtrVectorEmplaceBack(__this, _Val);
     }
 
-    internal static void TagPtrVectorDestroy(std.di* __this)
+    internal static void TagPtrVectorDestroy(std.TagPtrVector* __this)
     {
-        atu(__this);
+        TagPtrVectorTidy(__this);
     }
 
     [SecuritySafeCritical]
     internal static TALLADEX.Base.INode NodeRootGet(
-        dj* hGCHandle)
+        NodeRoot* hGCHandle)
     {
         var native = new IntPtr(*(void**)hGCHandle);
         var gchandle = (GCHandle)native;
@@ -617,7 +617,7 @@ unsafe partial class SimApiModule
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void NodeRootFree(
-        dj* hGCHandle)
+        NodeRoot* hGCHandle)
     {
         var native = new IntPtr(*(void**)hGCHandle);
         var gchandle = (GCHandle)native;
@@ -625,7 +625,7 @@ unsafe partial class SimApiModule
         *(void**)hGCHandle = null;
     }
 
-    internal static dj* NodeRootSet(dj* __this, TALLADEX.Base.INode anonymous_0)
+    internal static NodeRoot* NodeRootSet(NodeRoot* __this, TALLADEX.Base.INode anonymous_0)
     {
         var hGCHandle = GCHandle.Alloc(anonymous_0);
         var handle = (IntPtr)hGCHandle;
@@ -633,26 +633,26 @@ unsafe partial class SimApiModule
         return __this;
     }
 
-    internal static Tag** TagRawVectorAt(std.da* t, ulong _Pos)
+    internal static Tag** TagRawVectorAt(std.TagRawVector* t, ulong _Pos)
     {
         return (Tag**)(*(byte**)t + _Pos * 8ul);
     }
 
     internal static void TagRawVectorPushBack(
-        std.da* __this,
+        std.TagRawVector* __this,
         Tag** _Val)
     {
-        arz(__this, _Val);
+        TagRawVectorEmplaceBack(__this, _Val);
     }
 
-    internal static void TagRawVectorDestroy(std.da* __this)
+    internal static void TagRawVectorDestroy(std.TagRawVector* __this)
     {
-        aub(__this);
+        TagRawVectorTidy(__this);
     }
 
     [SecuritySafeCritical]
     internal static TALLADEX.Base.ITag TagRootGet(
-        dk* hGCHandle)
+        TagRoot* hGCHandle)
     {
         var native = new IntPtr(*(void**)hGCHandle);
         var gchandle = (GCHandle)native;
@@ -661,7 +661,7 @@ unsafe partial class SimApiModule
 
     [SecuritySafeCritical]
     internal static TALLADEX.Base.ITag TagRootDeref(
-        dk* hGCHandle)
+        TagRoot* hGCHandle)
     {
         var native = new IntPtr(*(void**)hGCHandle);
         var gchandle = (GCHandle)native;
@@ -671,7 +671,7 @@ unsafe partial class SimApiModule
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void TagRootFree(
-        dk* hGCHandle)
+        TagRoot* hGCHandle)
     {
         var native = new IntPtr(*(void**)hGCHandle);
         var gchandle = (GCHandle)native;
@@ -679,7 +679,7 @@ unsafe partial class SimApiModule
         *(void**)hGCHandle = null;
     }
 
-    internal static dk* TagRootSet(dk* __this, TALLADEX.Base.ITag anonymous_0)
+    internal static TagRoot* TagRootSet(TagRoot* __this, TALLADEX.Base.ITag anonymous_0)
     {
         var hGCHandle = GCHandle.Alloc(anonymous_0);
         var handle = (IntPtr)hGCHandle;
@@ -688,7 +688,7 @@ unsafe partial class SimApiModule
     }
 
     internal static Vector* VectorPtrRelease(
-        std.db* t)
+        std.VectorPtr* t)
     {
         var result = *(Vector**)t;
         *(Vector**)t = null;
@@ -696,80 +696,80 @@ unsafe partial class SimApiModule
     }
 
     internal static Vector* VectorPtrGet(
-        std.db* scl_val)
+        std.VectorPtr* scl_val)
     {
         return *(Vector**)scl_val;
     }
 
     internal static Vector* VectorPtrDeref(
-        std.db* scl_val)
+        std.VectorPtr* scl_val)
     {
         return *(Vector**)scl_val;
     }
 
     internal static void VectorPtrDestroy(
-        std.db* scl_val)
+        std.VectorPtr* scl_val)
     {
         Vector* ptr = *(Vector**)scl_val;
         if (ptr != null)
         {
-            aui((std.dm*)ptr);
+            ItemVectorTidy((std.ItemVector*)ptr);
             delete(ptr, 24);
         }
     }
 
-    internal static std.db* VectorArrayAt(std.dl* t, ulong _Idx)
+    internal static std.VectorPtr* VectorArrayAt(std.VectorArray* t, ulong _Idx)
     {
-        return (std.db*)(*(byte**)t + _Idx * 8ul);
+        return (std.VectorPtr*)(*(byte**)t + _Idx * 8ul);
     }
 
     internal static void VectorArrayDestroy(
-        std.dl* __this)
+        std.VectorArray* __this)
     {
-        var ptr = *(std.db**)__this;
+        var ptr = *(std.VectorPtr**)__this;
         if (ptr != null)
-            azl(ptr, 3u);
+            VectorPtrArrayDelete(ptr, 3u);
     }
 
     internal static Item* ItemVectorAt(
-        std.dm* t,
+        std.ItemVector* t,
         ulong _Pos)
     {
         return (Item*)(*(byte**)t + _Pos * 48ul);
     }
 
     internal static Item* ItemVectorAtConst(
-        std.dm* t,
+        std.ItemVector* t,
         ulong _Pos)
     {
         return (Item*)(*(byte**)t + _Pos * 48ul);
     }
 
-    internal static void ItemVectorDestroy(std.dm* t)
+    internal static void ItemVectorDestroy(std.ItemVector* t)
     {
-        aui(t);
+        ItemVectorTidy(t);
     }
 
-    internal static std.dn* ItemAllocatorIdentity(
-        std.dn* __this)
+    internal static std.ItemAllocator* ItemAllocatorIdentity(
+        std.ItemAllocator* __this)
     {
         return __this;
     }
 
-    internal static std.cq* StringMoveAssign(
-        std.cq* __this,
-        std.cq* _Right)
+    internal static std.basic_string* StringMoveAssign(
+        std.basic_string* __this,
+        std.basic_string* _Right)
     {
         if (__this != _Right)
         {
-            auk(__this);
-            aus(__this, _Right);
+            StringTidy(__this);
+            StringTakeContents(__this, _Right);
         }
         return __this;
     }
 
-    internal static std.en* CharAllocatorIdentity(
-        std.en* __this)
+    internal static std.CharAllocator* CharAllocatorIdentity(
+        std.CharAllocator* __this)
     {
         return __this;
     }
@@ -795,7 +795,7 @@ unsafe partial class SimApiModule
         Matrix* _Ptr)
     {
         if (_Ptr != null)
-            avb(_Ptr, 1u);
+            MatrixScalarDelete(_Ptr, 1u);
     }
 
     internal static std.fa* TagPairGetDeleter(
@@ -810,7 +810,7 @@ unsafe partial class SimApiModule
     {
         if (_Ptr != null)
         {
-            ave(_Ptr);
+            TagDestruct(_Ptr);
             delete(_Ptr, 88);
         }
     }
@@ -827,49 +827,49 @@ unsafe partial class SimApiModule
     {
         if (_Ptr != null)
         {
-            avf(_Ptr);
+            NodeDestruct(_Ptr);
             delete(_Ptr, 128);
         }
     }
 
-    internal static std.fd* NodePtrVectorGetAllocator(std.dh* t)
+    internal static std.NodePtrAllocator* NodePtrVectorGetAllocator(std.NodePtrVector* t)
     {
-        return (std.fd*)t;
+        return (std.NodePtrAllocator*)t;
     }
 
-    internal static void NodePtrVectorDestroyRange(std.dh* __this, std.dg* _First, std.dg* _Last)
-    {
-    }
-
-    internal static ulong NodePtrVectorMaxSize(std.dh* anonymous_0)
-    {
-        return 2305843009213693951ul;
-    }
-
-    internal static std.fe* TagPtrVectorGetAllocator(std.di* t)
-    {
-        return (std.fe*)t;
-    }
-
-    internal static void TagPtrVectorDestroyRange(std.di* __this, std.df* _First, std.df* _Last)
+    internal static void NodePtrVectorDestroyRange(std.NodePtrVector* __this, std.NodePtr* _First, std.NodePtr* _Last)
     {
     }
 
-    internal static ulong TagPtrVectorMaxSize(std.di* anonymous_0)
+    internal static ulong NodePtrVectorMaxSize(std.NodePtrVector* anonymous_0)
     {
         return 2305843009213693951ul;
     }
 
-    internal static std.ff* TagRawVectorGetAllocator(std.da* t)
+    internal static std.TagPtrAllocator* TagPtrVectorGetAllocator(std.TagPtrVector* t)
     {
-        return (std.ff*)t;
+        return (std.TagPtrAllocator*)t;
     }
 
-    internal static void TagRawVectorDestroyRange(std.da* __this, Tag** _First, Tag** _Last)
+    internal static void TagPtrVectorDestroyRange(std.TagPtrVector* __this, std.TagPtr* _First, std.TagPtr* _Last)
     {
     }
 
-    internal static ulong TagRawVectorMaxSize(std.da* anonymous_0)
+    internal static ulong TagPtrVectorMaxSize(std.TagPtrVector* anonymous_0)
+    {
+        return 2305843009213693951ul;
+    }
+
+    internal static std.TagRawAllocator* TagRawVectorGetAllocator(std.TagRawVector* t)
+    {
+        return (std.TagRawAllocator*)t;
+    }
+
+    internal static void TagRawVectorDestroyRange(std.TagRawVector* __this, Tag** _First, Tag** _Last)
+    {
+    }
+
+    internal static ulong TagRawVectorMaxSize(std.TagRawVector* anonymous_0)
     {
         return 2305843009213693951ul;
     }
@@ -885,7 +885,7 @@ unsafe partial class SimApiModule
     {
         if (_Ptr != null)
         {
-            aui((std.dm*)_Ptr);
+            ItemVectorTidy((std.ItemVector*)_Ptr);
             delete(_Ptr, 24);
         }
     }
@@ -895,30 +895,30 @@ unsafe partial class SimApiModule
         return (std.fj*)t;
     }
 
-    internal static std.en* StringGetAllocator(std.cq* __this)
+    internal static std.CharAllocator* StringGetAllocator(std.basic_string* __this)
     {
-        return (std.en*)__this;
+        return (std.CharAllocator*)__this;
     }
 
-    internal static std.en* StringGetAllocatorConst(std.cq* t)
+    internal static std.CharAllocator* StringGetAllocatorConst(std.basic_string* t)
     {
-        return (std.en*)t;
+        return (std.CharAllocator*)t;
     }
 
     internal static void StringMoveAssignEqual(
-        std.cq* __this,
-        std.cq* _Right,
+        std.basic_string* __this,
+        std.basic_string* _Right,
         std._Equal_allocators __formal)
     {
-        auk(__this);
-        aus(__this, _Right);
+        StringTidy(__this);
+        StringTakeContents(__this, _Right);
     }
 
     internal static void StringBxtyDestruct(std.ev._Bxty* __this)
     {
     }
 
-    internal static std.en* CharAllocatorCopy(std.en* __this, std.en* _Al)
+    internal static std.CharAllocator* CharAllocatorCopy(std.CharAllocator* __this, std.CharAllocator* _Al)
     {
         return __this;
     }
@@ -927,7 +927,7 @@ unsafe partial class SimApiModule
         Tag* __this,
         uint __exflag)
     {
-        ave(__this);
+        TagDestruct(__this);
         if ((__exflag & 1u) != 0u)
             delete(__this, 88);
         return __this;
@@ -937,41 +937,41 @@ unsafe partial class SimApiModule
         Node* __this,
         uint __exflag)
     {
-        avf(__this);
+        NodeDestruct(__this);
         if ((__exflag & 1u) != 0u)
             delete(__this, 128);
         return __this;
     }
 
-    internal static std.fd* NodePtrAllocatorFrom(std.fr* __this)
+    internal static std.NodePtrAllocator* NodePtrAllocatorFrom(std.fr* __this)
     {
-        return (std.fd*)__this;
+        return (std.NodePtrAllocator*)__this;
     }
 
-    internal static std.fd* NodePtrVectorGetAllocatorConst(std.dh* t)
+    internal static std.NodePtrAllocator* NodePtrVectorGetAllocatorConst(std.NodePtrVector* t)
     {
-        return (std.fd*)t;
+        return (std.NodePtrAllocator*)t;
     }
 
-    internal static void NodePtrVectorMoveRange(std.dh* __this, std.dg* _First, std.dg* _Last, std.dg* _Dest)
+    internal static void NodePtrVectorMoveRange(std.NodePtrVector* __this, std.NodePtr* _First, std.NodePtr* _Last, std.NodePtr* _Dest)
     {
-        azf(_First, _Last, _Dest, (std.fd*)(__this));
+        NodePtrUninitializedMove(_First, _Last, _Dest, (std.NodePtrAllocator*)(__this));
     }
 
-    internal static ulong NodePtrAllocatorMaxSize(std.fd* anonymous_0)
+    internal static ulong NodePtrAllocatorMaxSize(std.NodePtrAllocator* anonymous_0)
     {
         return 2305843009213693951ul;
     }
 
-    internal static std.dg* NodePtrAllocate(std.fd* t, ulong _Count)
+    internal static std.NodePtr* NodePtrAllocate(std.NodePtrAllocator* t, ulong _Count)
     {
         if (_Count > 2305843009213693951ul)
-            ann();
+            ThrowBadArrayNewLength();
         ulong _Bytes = _Count * 8ul;
         void* _Ptr;
         if (_Bytes >= 4096ul)
         {
-            _Ptr = bcd(_Bytes);
+            _Ptr = AllocateLarge(_Bytes);
         }
         else if (_Bytes != 0ul)
         {
@@ -982,7 +982,7 @@ unsafe partial class SimApiModule
             _Ptr = null;
         }
 
-        return (std.dg*)(_Ptr);
+        return (std.NodePtr*)(_Ptr);
     }
 
     internal static ulong* MaxOf(ulong* _Left, ulong* _Right)
@@ -996,35 +996,35 @@ unsafe partial class SimApiModule
         return t;
     }
 
-    internal static std.fe* TagPtrAllocatorFrom(std.ft* t)
+    internal static std.TagPtrAllocator* TagPtrAllocatorFrom(std.ft* t)
     {
-        return (std.fe*)t;
+        return (std.TagPtrAllocator*)t;
     }
 
-    internal static std.fe* TagPtrVectorGetAllocatorConst(std.di* t)
+    internal static std.TagPtrAllocator* TagPtrVectorGetAllocatorConst(std.TagPtrVector* t)
     {
-        return (std.fe*)t;
+        return (std.TagPtrAllocator*)t;
     }
 
-    internal static void TagPtrVectorMoveRange(std.di* __this, std.df* _First, std.df* _Last, std.df* _Dest)
+    internal static void TagPtrVectorMoveRange(std.TagPtrVector* __this, std.TagPtr* _First, std.TagPtr* _Last, std.TagPtr* _Dest)
     {
-        azh(_First, _Last, _Dest, (std.fe*)(__this));
+        TagPtrUninitializedMove(_First, _Last, _Dest, (std.TagPtrAllocator*)(__this));
     }
 
-    internal static ulong TagPtrAllocatorMaxSize(std.fe* anonymous_0)
+    internal static ulong TagPtrAllocatorMaxSize(std.TagPtrAllocator* anonymous_0)
     {
         return 2305843009213693951ul;
     }
 
-    internal static std.df* TagPtrAllocate(std.fe* t, ulong _Count)
+    internal static std.TagPtr* TagPtrAllocate(std.TagPtrAllocator* t, ulong _Count)
     {
         if (_Count > 2305843009213693951ul)
-            ann();
+            ThrowBadArrayNewLength();
         ulong _Bytes = _Count * 8ul;
         void* _Ptr;
         if (_Bytes >= 4096ul)
         {
-            _Ptr = bcd(_Bytes);
+            _Ptr = AllocateLarge(_Bytes);
         }
         else if (_Bytes != 0ul)
         {
@@ -1035,42 +1035,42 @@ unsafe partial class SimApiModule
             _Ptr = null;
         }
 
-        return (std.df*)(_Ptr);
+        return (std.TagPtr*)(_Ptr);
     }
 
-    internal static std.ff* TagRawAllocatorFrom(std.fv* t)
+    internal static std.TagRawAllocator* TagRawAllocatorFrom(std.fv* t)
     {
-        return (std.ff*)t;
+        return (std.TagRawAllocator*)t;
     }
 
-    internal static std.ff* TagRawVectorGetAllocatorConst(std.da* t)
+    internal static std.TagRawAllocator* TagRawVectorGetAllocatorConst(std.TagRawVector* t)
     {
-        return (std.ff*)t;
+        return (std.TagRawAllocator*)t;
     }
 
-    internal static void TagRawVectorDestroyElements(std.da* __this, Tag** _First, Tag** _Last)
+    internal static void TagRawVectorDestroyElements(std.TagRawVector* __this, Tag** _First, Tag** _Last)
     {
     }
 
-    internal static void TagRawVectorMoveRange(std.da* __this, Tag** _First, Tag** _Last, Tag** _Dest)
+    internal static void TagRawVectorMoveRange(std.TagRawVector* __this, Tag** _First, Tag** _Last, Tag** _Dest)
     {
-        azj(_First, _Last, _Dest, (std.ff*)(__this));
+        TagRawUninitializedMove(_First, _Last, _Dest, (std.TagRawAllocator*)(__this));
     }
 
-    internal static ulong TagRawAllocatorMaxSize(std.ff* t)
+    internal static ulong TagRawAllocatorMaxSize(std.TagRawAllocator* t)
     {
         return 2305843009213693951ul;
     }
 
-    internal static Tag** TagRawAllocate(std.ff* t, ulong _Count)
+    internal static Tag** TagRawAllocate(std.TagRawAllocator* t, ulong _Count)
     {
         if (_Count > 2305843009213693951ul)
-            ann();
+            ThrowBadArrayNewLength();
         ulong _Bytes = _Count * 8ul;
         void* _Ptr;
         if (_Bytes >= 4096ul)
         {
-            _Ptr = bcd(_Bytes);
+            _Ptr = AllocateLarge(_Bytes);
         }
         else if (_Bytes != 0ul)
         {
@@ -1084,39 +1084,39 @@ unsafe partial class SimApiModule
         return (Tag**)(_Ptr);
     }
 
-    internal static std.dn* ItemVectorGetAllocator(std.dm* t)
+    internal static std.ItemAllocator* ItemVectorGetAllocator(std.ItemVector* t)
     {
-        return (std.dn*)t;
+        return (std.ItemAllocator*)t;
     }
 
-    internal static std.en* StringValGetAllocator(std.er* t)
+    internal static std.CharAllocator* StringValGetAllocator(std.er* t)
     {
-        return (std.en*)t;
+        return (std.CharAllocator*)t;
     }
 
-    internal static std.en* StringValGetAllocatorConst(std.er* t)
+    internal static std.CharAllocator* StringValGetAllocatorConst(std.er* t)
     {
-        return (std.en*)t;
+        return (std.CharAllocator*)t;
     }
 
-    internal static void StringCopyAllocatorNoOp(std.cq* __this, std.cq* _Right)
+    internal static void StringCopyAllocatorNoOp(std.basic_string* __this, std.basic_string* _Right)
     {
     }
 
     internal static ulong StringMaxSize(
-        std.cq* t)
+        std.basic_string* t)
     {
         return 9223372036854775807ul;
     }
 
     internal static sbyte* CharAllocate(
-        std.en* anonymous_0,
+        std.CharAllocator* anonymous_0,
         ulong _Count)
     {
         void* _Ptr;
         if (_Count >= 4096ul)
         {
-            _Ptr = bcd(_Count);
+            _Ptr = AllocateLarge(_Count);
         }
         else if (_Count != 0ul)
         {
@@ -1146,42 +1146,42 @@ unsafe partial class SimApiModule
         return _First1;
     }
 
-    internal static std.fd* NodePtrAllocatorFromConst(std.fr* t)
+    internal static std.NodePtrAllocator* NodePtrAllocatorFromConst(std.fr* t)
     {
-        return (std.fd*)t;
+        return (std.NodePtrAllocator*)t;
     }
 
-    internal static void NodePtrVectorMoveRangeTagged(std.dh* __this, std.dg* _First, std.dg* _Last, std.dg* _Dest, std.bq __unnamed003)
+    internal static void NodePtrVectorMoveRangeTagged(std.NodePtrVector* __this, std.NodePtr* _First, std.NodePtr* _Last, std.NodePtr* _Dest, std.bq __unnamed003)
     {
-        azf(_First, _Last, _Dest, (std.fd*)(__this));
+        NodePtrUninitializedMove(_First, _Last, _Dest, (std.NodePtrAllocator*)(__this));
     }
 
-    internal static std.fe* TagPtrAllocatorFromConst(std.ft* t)
+    internal static std.TagPtrAllocator* TagPtrAllocatorFromConst(std.ft* t)
     {
-        return (std.fe*)t;
+        return (std.TagPtrAllocator*)t;
     }
 
-    internal static void TagPtrVectorMoveRangeTagged(std.di* __this, std.df* _First, std.df* _Last, std.df* _Dest, std.bq __unnamed003)
+    internal static void TagPtrVectorMoveRangeTagged(std.TagPtrVector* __this, std.TagPtr* _First, std.TagPtr* _Last, std.TagPtr* _Dest, std.bq __unnamed003)
     {
-        azh(_First, _Last, _Dest, (std.fe*)(__this));
+        TagPtrUninitializedMove(_First, _Last, _Dest, (std.TagPtrAllocator*)(__this));
     }
 
-    internal static std.ff* TagRawAllocatorFromConst(std.fv* t)
+    internal static std.TagRawAllocator* TagRawAllocatorFromConst(std.fv* t)
     {
-        return (std.ff*)t;
+        return (std.TagRawAllocator*)t;
     }
 
-    internal static void TagRawVectorMoveRangeTagged(std.da* __this, Tag** _First, Tag** _Last, Tag** _Dest, std.bq __unnamed003)
+    internal static void TagRawVectorMoveRangeTagged(std.TagRawVector* __this, Tag** _First, Tag** _Last, Tag** _Dest, std.bq __unnamed003)
     {
-        azj(_First, _Last, _Dest, (std.ff*)(__this));
+        TagRawUninitializedMove(_First, _Last, _Dest, (std.TagRawAllocator*)(__this));
     }
 
-    internal static std.dn* ItemAllocatorFrom(std.gc* t)
+    internal static std.ItemAllocator* ItemAllocatorFrom(std.gc* t)
     {
-        return (std.dn*)t;
+        return (std.ItemAllocator*)t;
     }
 
-    internal static ulong CharAllocatorMaxSize(std.en* anonymous_0)
+    internal static ulong CharAllocatorMaxSize(std.CharAllocator* anonymous_0)
     {
         return ulong.MaxValue;
     }
@@ -1198,19 +1198,19 @@ unsafe partial class SimApiModule
         return *_It;
     }
 
-    internal static std.dl* VectorArrayMoveAssign(
-        std.dl* __this,
-        std.dl* _Right)
+    internal static std.VectorArray* VectorArrayMoveAssign(
+        std.VectorArray* __this,
+        std.VectorArray* _Right)
     {
-        var _Val = *(std.db**)_Right;
-        *(std.db**)_Right = null;
-        *(std.db**)__this = _Val;
+        var _Val = *(std.VectorPtr**)_Right;
+        *(std.VectorPtr**)_Right = null;
+        *(std.VectorPtr**)__this = _Val;
         return __this;
     }
 
-    internal static std.db* VectorPtrMoveAssign(
-        std.db* __this,
-        std.db* _Right)
+    internal static std.VectorPtr* VectorPtrMoveAssign(
+        std.VectorPtr* __this,
+        std.VectorPtr* _Right)
     {
         if (__this != _Right)
         {
@@ -1221,25 +1221,25 @@ unsafe partial class SimApiModule
         return __this;
     }
 
-    internal static std.dg* NodePtrInit(
-        std.dg* __this,
+    internal static std.NodePtr* NodePtrInit(
+        std.NodePtr* __this,
         Node* _Ptr)
     {
         *(Node**)__this = _Ptr;
         return __this;
     }
 
-    internal static std.df* TagPtrInit(
-        std.df* __this,
+    internal static std.TagPtr* TagPtrInit(
+        std.TagPtr* __this,
         Tag* _Ptr)
     {
         *(Tag**)__this = _Ptr;
         return __this;
     }
 
-    internal static std.db* VectorPtrInit(
-        std.db* t,
-        std.db* _Right)
+    internal static std.VectorPtr* VectorPtrInit(
+        std.VectorPtr* t,
+        std.VectorPtr* _Right)
     {
         Vector* _Ptr = *(Vector**)_Right;
         *(Vector**)_Right = null;
@@ -1247,9 +1247,9 @@ unsafe partial class SimApiModule
         return t;
     }
 
-    internal static std.dc* MatrixPtrInit(
-        std.dc* t,
-        std.dc* _Right)
+    internal static std.MatrixPtr* MatrixPtrInit(
+        std.MatrixPtr* t,
+        std.MatrixPtr* _Right)
     {
         Matrix* _Ptr = *(Matrix**)_Right;
         *(Matrix**)_Right = null;
@@ -1257,44 +1257,44 @@ unsafe partial class SimApiModule
         return t;
     }
 
-    internal static std.dg* NodePtrForward(std.dg* _Arg)
+    internal static std.NodePtr* NodePtrForward(std.NodePtr* _Arg)
     {
         return _Arg;
     }
 
-    internal static std.dg* NodePtrAddressOf(std.dg* _Arg)
+    internal static std.NodePtr* NodePtrAddressOf(std.NodePtr* _Arg)
     {
         return _Arg;
     }
 
-    internal static std.dg* NodePtrUnfancy(std.dg* _Ptr)
+    internal static std.NodePtr* NodePtrUnfancy(std.NodePtr* _Ptr)
     {
         return _Ptr;
     }
 
-    internal static void NodePtrMoveConstructAt(std.fd* __unnamed000, std.dg* _Ptr, std.dg* t)
+    internal static void NodePtrMoveConstructAt(std.NodePtrAllocator* __unnamed000, std.NodePtr* _Ptr, std.NodePtr* t)
     {
         Node* node = *(Node**)t;
         *(Node**)t = null;
         *(Node**)_Ptr = node;
     }
 
-    internal static std.df* TagPtrForward(std.df* _Arg)
+    internal static std.TagPtr* TagPtrForward(std.TagPtr* _Arg)
     {
         return _Arg;
     }
 
-    internal static std.df* TagPtrAddressOf(std.df* _Arg)
+    internal static std.TagPtr* TagPtrAddressOf(std.TagPtr* _Arg)
     {
         return _Arg;
     }
 
-    internal static std.df* TagPtrUnfancy(std.df* _Ptr)
+    internal static std.TagPtr* TagPtrUnfancy(std.TagPtr* _Ptr)
     {
         return _Ptr;
     }
 
-    internal static void TagPtrMoveConstructAt(std.fe* __unnamed000, std.df* _Ptr, std.df* t)
+    internal static void TagPtrMoveConstructAt(std.TagPtrAllocator* __unnamed000, std.TagPtr* _Ptr, std.TagPtr* t)
     {
         Tag* tag = *(Tag**)t;
         *(Tag**)t = null;
@@ -1316,7 +1316,7 @@ unsafe partial class SimApiModule
         return _Ptr;
     }
 
-    internal static void TagRawConstructAt(std.ff* __unnamed000, Tag** _Ptr, Tag** t)
+    internal static void TagRawConstructAt(std.TagRawAllocator* __unnamed000, Tag** _Ptr, Tag** t)
     {
         *_Ptr = *t;
     }
@@ -1328,13 +1328,13 @@ unsafe partial class SimApiModule
         return _Result;
     }
 
-    internal static void VectorArrayDelete(std.fj* t, std.db* _Ptr)
+    internal static void VectorArrayDelete(std.fj* t, std.VectorPtr* _Ptr)
     {
         if (_Ptr != null)
-            azl(_Ptr, 3u);
+            VectorPtrArrayDelete(_Ptr, 3u);
     }
 
-    internal static std.cq* StringForward(std.cq* _Arg)
+    internal static std.basic_string* StringForward(std.basic_string* _Arg)
     {
         return _Arg;
     }
@@ -1355,12 +1355,12 @@ unsafe partial class SimApiModule
         return _Len;
     }
 
-    internal static std.cq* StringMove(std.cq* _Val)
+    internal static std.basic_string* StringMove(std.basic_string* _Val)
     {
         return _Val;
     }
 
-    internal static std.en* CharAllocatorForward(std.en* _Arg)
+    internal static std.CharAllocator* CharAllocatorForward(std.CharAllocator* _Arg)
     {
         return _Arg;
     }
@@ -1384,27 +1384,27 @@ unsafe partial class SimApiModule
         *_Obj = *t;
     }
 
-    internal static void SwapAllocatorsNoOp(std.en* _Left, std.en* _Right)
+    internal static void SwapAllocatorsNoOp(std.CharAllocator* _Left, std.CharAllocator* _Right)
     {
     }
 
     internal static ulong PointerArrayBytes(ulong _Count)
     {
         if (_Count > 2305843009213693951ul)
-            ann();
+            ThrowBadArrayNewLength();
         return _Count * 8ul;
     }
 
     internal static void* AllocateBytes(ulong _Bytes)
     {
         if (_Bytes >= 4096ul)
-            return bcd(_Bytes);
+            return AllocateLarge(_Bytes);
         if (_Bytes != 0ul)
             return @new(_Bytes);
         return null;
     }
 
-    internal static void DestroyTagRawRange(Tag** _First, Tag** _Last, std.ff* _Al)
+    internal static void DestroyTagRawRange(Tag** _First, Tag** _Last, std.TagRawAllocator* _Al)
     {
     }
 
@@ -1423,12 +1423,12 @@ unsafe partial class SimApiModule
         return _Count;
     }
 
-    internal static std.dg* UnwrapNodePtrIterator(std.dg** _It)
+    internal static std.NodePtr* UnwrapNodePtrIterator(std.NodePtr** _It)
     {
         return *_It;
     }
 
-    internal static std.df* UnwrapTagPtrIterator(std.df** _It)
+    internal static std.TagPtr* UnwrapTagPtrIterator(std.TagPtr** _It)
     {
         return *_It;
     }
@@ -1444,94 +1444,94 @@ unsafe partial class SimApiModule
 
     internal static void ItemVectorTidyGuard(std.gm* t)
     {
-        var ptr = *(std.dm**)t;
+        var ptr = *(std.ItemVector**)t;
         if (ptr != null)
-            aui(ptr);
+            ItemVectorTidy(ptr);
     }
 
-    internal static Matrix* MatrixPtrRelease(std.dc* t)
+    internal static Matrix* MatrixPtrRelease(std.MatrixPtr* t)
     {
         var result = *(Matrix**)t;
         *(Matrix**)t = null;
         return result;
     }
 
-    internal static std.ey* MatrixPtrGetDeleter(std.dc* t)
+    internal static std.ey* MatrixPtrGetDeleter(std.MatrixPtr* t)
     {
         return (std.ey*)t;
     }
 
-    internal static std.dg* NodePtrVectorUninitializedMove(std.dh* t, std.dg* _First, std.dg* _Last, std.dg* _Dest)
+    internal static std.NodePtr* NodePtrVectorUninitializedMove(std.NodePtrVector* t, std.NodePtr* _First, std.NodePtr* _Last, std.NodePtr* _Dest)
     {
-        return azf(_First, _Last, _Dest, (std.fd*)t);
+        return NodePtrUninitializedMove(_First, _Last, _Dest, (std.NodePtrAllocator*)t);
     }
 
-    internal static std.fd* NodePtrAllocatorIdentity(std.fd* t)
-    {
-        return t;
-    }
-
-    internal static std.df* TagPtrVectorUninitializedMove(std.di* t, std.df* _First, std.df* _Last, std.df* _Dest)
-    {
-        return azh(_First, _Last, _Dest, (std.fe*)t);
-    }
-
-    internal static std.fe* TagPtrAllocatorIdentity(std.fe* t)
+    internal static std.NodePtrAllocator* NodePtrAllocatorIdentity(std.NodePtrAllocator* t)
     {
         return t;
     }
 
-    internal static Tag** TagRawVectorUninitializedMove(std.da* t, Tag** _First, Tag** _Last, Tag** _Dest)
+    internal static std.TagPtr* TagPtrVectorUninitializedMove(std.TagPtrVector* t, std.TagPtr* _First, std.TagPtr* _Last, std.TagPtr* _Dest)
     {
-        return azj(_First, _Last, _Dest, (std.ff*)t);
+        return TagPtrUninitializedMove(_First, _Last, _Dest, (std.TagPtrAllocator*)t);
     }
 
-    internal static std.ff* TagRawAllocatorIdentity(std.ff* t)
+    internal static std.TagPtrAllocator* TagPtrAllocatorIdentity(std.TagPtrAllocator* t)
     {
         return t;
     }
 
-    internal static void VectorPtrReset(std.db* t, Vector* _Ptr)
+    internal static Tag** TagRawVectorUninitializedMove(std.TagRawVector* t, Tag** _First, Tag** _Last, Tag** _Dest)
+    {
+        return TagRawUninitializedMove(_First, _Last, _Dest, (std.TagRawAllocator*)t);
+    }
+
+    internal static std.TagRawAllocator* TagRawAllocatorIdentity(std.TagRawAllocator* t)
+    {
+        return t;
+    }
+
+    internal static void VectorPtrReset(std.VectorPtr* t, Vector* _Ptr)
     {
         Vector* old = *(Vector**)t;
         *(Vector**)t = _Ptr;
         if (old != null)
         {
-            aui((std.dm*)old);
+            ItemVectorTidy((std.ItemVector*)old);
             delete(old, 24);
         }
     }
 
-    internal static std.fh* VectorPtrGetDeleter(std.db* t)
+    internal static std.fh* VectorPtrGetDeleter(std.VectorPtr* t)
     {
         return (std.fh*)t;
     }
 
-    internal static std.db* VectorArrayRelease(std.dl* t)
+    internal static std.VectorPtr* VectorArrayRelease(std.VectorArray* t)
     {
-        var result = *(std.db**)t;
-        *(std.db**)t = null;
+        var result = *(std.VectorPtr**)t;
+        *(std.VectorPtr**)t = null;
         return result;
     }
 
-    internal static std.fj* VectorArrayGetDeleter(std.dl* t)
+    internal static std.fj* VectorArrayGetDeleter(std.VectorArray* t)
     {
         return (std.fj*)t;
     }
 
-    internal static void ItemVectorReserve(std.dm* t, ulong _Newcapacity)
+    internal static void ItemVectorReserve(std.ItemVector* t, ulong _Newcapacity)
     {
         if (_Newcapacity > 384307168202282325ul)
-            bat();
-        bau(t, _Newcapacity);
+            ThrowVectorTooLong();
+        ItemVectorReallocate(t, _Newcapacity);
     }
 
-    internal static Item* ItemVectorValueInit(std.dm* t, Item* _Dest, ulong _Count, std._Value_init_tag __unnamed002)
+    internal static Item* ItemVectorValueInit(std.ItemVector* t, Item* _Dest, ulong _Count, std._Value_init_tag __unnamed002)
     {
-        return bcp(_Dest, _Count, (std.dn*)t);
+        return ItemUninitializedValueConstruct(_Dest, _Count, (std.ItemAllocator*)t);
     }
 
-    internal static ulong ItemVectorMaxSize(std.dm* t)
+    internal static ulong ItemVectorMaxSize(std.ItemVector* t)
     {
         return 384307168202282325ul;
     }
@@ -1542,25 +1542,25 @@ unsafe partial class SimApiModule
         return t;
     }
 
-    internal static std.dn* ItemVectorGetAllocatorConst(std.dm* t)
+    internal static std.ItemAllocator* ItemVectorGetAllocatorConst(std.ItemVector* t)
     {
-        return (std.dn*)t;
+        return (std.ItemAllocator*)t;
     }
 
-    internal static ulong ItemAllocatorMaxSize(std.dn* anonymous_0)
+    internal static ulong ItemAllocatorMaxSize(std.ItemAllocator* anonymous_0)
     {
         return 384307168202282325ul;
     }
 
-    internal static Item* ItemAllocate(std.dn* t, ulong _Count)
+    internal static Item* ItemAllocate(std.ItemAllocator* t, ulong _Count)
     {
         if (_Count > 384307168202282325ul)
-            ann();
+            ThrowBadArrayNewLength();
         ulong _Bytes = _Count * 48ul;
         void* _Ptr;
         if (_Bytes >= 4096ul)
         {
-            _Ptr = bcd(_Bytes);
+            _Ptr = AllocateLarge(_Bytes);
         }
         else if (_Bytes != 0ul)
         {
@@ -1574,14 +1574,14 @@ unsafe partial class SimApiModule
         return (Item*)(_Ptr);
     }
 
-    internal static std.dn* ItemAllocatorFromConst(std.gc* t)
+    internal static std.ItemAllocator* ItemAllocatorFromConst(std.gc* t)
     {
-        return (std.dn*)t;
+        return (std.ItemAllocator*)t;
     }
 
-    internal static std.dg* NodePtrInit(
-        std.dg* __this,
-        std.dg* _Right)
+    internal static std.NodePtr* NodePtrInit(
+        std.NodePtr* __this,
+        std.NodePtr* _Right)
     {
         Node* _Ptr = *(Node**)_Right;
         *(Node**)_Right = null;
@@ -1589,9 +1589,9 @@ unsafe partial class SimApiModule
         return __this;
     }
 
-    internal static std.df* TagPtrInit(
-        std.df* __this,
-        std.df* _Right)
+    internal static std.TagPtr* TagPtrInit(
+        std.TagPtr* __this,
+        std.TagPtr* _Right)
     {
         Tag* _Ptr = *(Tag**)_Right;
         *(Tag**)_Right = null;
@@ -1608,18 +1608,18 @@ unsafe partial class SimApiModule
     {
     }
 
-    internal static std.db* VectorPtrInit(
-        std.db* t)
+    internal static std.VectorPtr* VectorPtrInit(
+        std.VectorPtr* t)
     {
         *(Vector**)t = null;
         return t;
     }
 
-    internal static std.dl* VectorArrayInit(
-        std.dl* __this,
-        std.db* _Ptr)
+    internal static std.VectorArray* VectorArrayInit(
+        std.VectorArray* __this,
+        std.VectorPtr* _Ptr)
     {
-        *(std.db**)__this = _Ptr;
+        *(std.VectorPtr**)__this = _Ptr;
         return __this;
     }
 
@@ -1633,9 +1633,9 @@ unsafe partial class SimApiModule
         std.fi* t,
         std._One_then_variadic_args_t __unnamed000,
         std.fj* _Val1,
-        std.db** _Vals)
+        std.VectorPtr** _Vals)
     {
-        *(std.db**)t = *_Vals;
+        *(std.VectorPtr**)t = *_Vals;
         return t;
     }
 
@@ -1645,16 +1645,16 @@ unsafe partial class SimApiModule
         return _Arg;
     }
 
-    internal static std.db* VectorPtrInit(
-        std.db* t,
+    internal static std.VectorPtr* VectorPtrInit(
+        std.VectorPtr* t,
         Vector* _Ptr)
     {
         *(Vector**)t = _Ptr;
         return t;
     }
 
-    internal static std.db* VectorPtrRefForward(
-        std.db* _Val)
+    internal static std.VectorPtr* VectorPtrRefForward(
+        std.VectorPtr* _Val)
     {
         return _Val;
     }
@@ -1705,8 +1705,8 @@ unsafe partial class SimApiModule
         return _Arg;
     }
 
-    internal static std.dc* MatrixPtrInit(
-        std.dc* __this,
+    internal static std.MatrixPtr* MatrixPtrInit(
+        std.MatrixPtr* __this,
         Matrix* _Ptr)
     {
         *(Matrix**)__this = _Ptr;
@@ -1736,13 +1736,13 @@ unsafe partial class SimApiModule
     }
 
     internal static void* NodePtrVoidify(
-        std.dg* _It)
+        std.NodePtr* _It)
     {
         return _It;
     }
 
     internal static void* TagPtrVoidify(
-        std.df* _It)
+        std.TagPtr* _It)
     {
         return _It;
     }
@@ -1753,21 +1753,21 @@ unsafe partial class SimApiModule
         return _It;
     }
 
-    internal static std.dn* ItemAllocatorForward(
-        std.dn* _Arg)
+    internal static std.ItemAllocator* ItemAllocatorForward(
+        std.ItemAllocator* _Arg)
     {
         return _Arg;
     }
 
-    internal static std.en* CharAllocatorAddressOf(
-        std.en* _Arg)
+    internal static std.CharAllocator* CharAllocatorAddressOf(
+        std.CharAllocator* _Arg)
     {
         return _Arg;
     }
 
     internal static void NodePtrAllocatorDestroy(
-        std.fd* __unnamed000,
-        std.dg* _Ptr)
+        std.NodePtrAllocator* __unnamed000,
+        std.NodePtr* _Ptr)
     {
         NodePtrDestroy(_Ptr);
     }
@@ -1797,8 +1797,8 @@ unsafe partial class SimApiModule
     }
 
     internal static void TagPtrAllocatorDestroy(
-        std.fe* __unnamed000,
-        std.df* _Ptr)
+        std.TagPtrAllocator* __unnamed000,
+        std.TagPtr* _Ptr)
     {
         TagPtrDestroy(_Ptr);
     }
@@ -1833,19 +1833,19 @@ unsafe partial class SimApiModule
         return _Result;
     }
 
-    internal static std.db* ExchangeVectorArray(
-        std.db** _Val,
+    internal static std.VectorPtr* ExchangeVectorArray(
+        std.VectorPtr** _Val,
         void** _New_val)
     {
         var _Result = *_Val;
-        *_Val = (std.db*)*_New_val;
+        *_Val = (std.VectorPtr*)*_New_val;
         return _Result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool CharAllocatorsEqual(
-        std.en* _Lhs,
-        std.en* _Rhs)
+        std.CharAllocator* _Lhs,
+        std.CharAllocator* _Rhs)
     {
         return true;
     }
@@ -1853,12 +1853,12 @@ unsafe partial class SimApiModule
     internal static ulong ItemArrayBytes(ulong _Count)
     {
         if (_Count > 384307168202282325ul)
-            ann();
+            ThrowBadArrayNewLength();
         return _Count * 48ul;
     }
 
     internal static void* NodePtrScalarDelete(
-        std.dg* t,
+        std.NodePtr* t,
         uint __exflag)
     {
         NodePtrDestroy(t);
@@ -1868,7 +1868,7 @@ unsafe partial class SimApiModule
     }
 
     internal static void* TagPtrScalarDelete(
-        std.df* t,
+        std.TagPtr* t,
         uint __exflag)
     {
         TagPtrDestroy(t);
@@ -1878,7 +1878,7 @@ unsafe partial class SimApiModule
     }
 
     internal static Tag* TagPtrRelease(
-        std.df* t)
+        std.TagPtr* t)
     {
         var result = *(Tag**)t;
         *(Tag**)t = null;
@@ -1886,13 +1886,13 @@ unsafe partial class SimApiModule
     }
 
     internal static std.fa* TagPtrGetDeleter(
-        std.df* t)
+        std.TagPtr* t)
     {
         return (std.fa*)(t);
     }
 
     internal static Node* NodePtrRelease(
-        std.dg* t)
+        std.NodePtr* t)
     {
         var result = *(Node**)t;
         *(Node**)t = null;
@@ -1900,7 +1900,7 @@ unsafe partial class SimApiModule
     }
 
     internal static std.fc* NodePtrGetDeleter(
-        std.dg* t)
+        std.NodePtr* t)
     {
         return (std.fc*)t;
     }
@@ -1937,8 +1937,8 @@ unsafe partial class SimApiModule
         return t;
     }
 
-    internal static std.en* CharAllocatorMove(
-        std.en* _Arg)
+    internal static std.CharAllocator* CharAllocatorMove(
+        std.CharAllocator* _Arg)
     {
         return _Arg;
     }
@@ -1954,14 +1954,14 @@ unsafe partial class SimApiModule
     internal static std.fi* VectorArrayPairConstructDefault(
         std.fi* t,
         std._Zero_then_variadic_args_t __unnamed000,
-        std.db** _Vals)
+        std.VectorPtr** _Vals)
     {
-        *(std.db**)t = *_Vals;
+        *(std.VectorPtr**)t = *_Vals;
         return t;
     }
 
-    internal static std.db** VectorArrayPtrForward(
-        std.db** _Arg)
+    internal static std.VectorPtr** VectorArrayPtrForward(
+        std.VectorPtr** _Arg)
     {
         return _Arg;
     }
@@ -2008,8 +2008,8 @@ unsafe partial class SimApiModule
         return _Arg;
     }
 
-    internal static std.en* CharAllocatorConstRef(
-        std.en* _Arg)
+    internal static std.CharAllocator* CharAllocatorConstRef(
+        std.CharAllocator* _Arg)
     {
         return _Arg;
     }
@@ -2035,9 +2035,9 @@ unsafe partial class SimApiModule
     internal static void StringHolderDestroy(
         std.hd* __this)
     {
-        var __ptr = *(std.cq**)__this;
+        var __ptr = *(std.basic_string**)__this;
         if (__ptr != null)
-            auk(__ptr);
+            StringTidy(__ptr);
     }
 
     internal static Node** NodeRawMove(
@@ -2052,8 +2052,8 @@ unsafe partial class SimApiModule
         return _Arg;
     }
 
-    internal static std.db** VectorArrayPtrMove(
-        std.db** _Arg)
+    internal static std.VectorPtr** VectorArrayPtrMove(
+        std.VectorPtr** _Arg)
     {
         return _Arg;
     }
@@ -2079,29 +2079,29 @@ unsafe partial class SimApiModule
     internal static void* @new(
         ulong __formal,
         void* _Where,
-        d.__clr_placement_new_t __unnamed002)
+        CrtImplementationDetails.__clr_placement_new_t __unnamed002)
     {
         return _Where;
     }
 
     internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
     {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage)
     {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
     {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterModuleUninitializer(EventHandler handler)
     {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     #endregion
@@ -2142,7 +2142,7 @@ unsafe partial class SimApiModule
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ReadStartupFlag()
     {
-        return ajg;
+        return s_startupFlag;
     }
 
     internal static void ResetInitialized()
@@ -2162,38 +2162,38 @@ unsafe partial class SimApiModule
 
     internal static void ResetInitializedNative()
     {
-        s_initializedNative = b.Progress.NotStarted;
+        s_initializedNative = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetInitializedVtables()
     {
-        s_initializedVtables = b.Progress.NotStarted;
+        s_initializedVtables = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetInitializedPerAppDomain()
     {
-        s_initializedPerAppDomain = b.Progress.NotStarted;
+        s_initializedPerAppDomain = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetInitializedPerProcess()
     {
-        s_initializedPerProcess = b.Progress.NotStarted;
+        s_initializedPerProcess = CrtImplementationDetails.Progress.NotStarted;
     }
 
     [SecuritySafeCritical]
     internal static void InitializeDefaultAppDomain(
-        b.LanguageSupport* t)
+        CrtImplementationDetails.LanguageSupport* t)
     {
-        SetLoadErrorMessage((js*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        beu();
+        SetLoadErrorMessage((StringRoot*)t, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        InitializeDefaultAppDomainCore();
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void InitializeUninitializer(
-        b.LanguageSupport* t)
+        CrtImplementationDetails.LanguageSupport* t)
     {
-        SetLoadErrorMessage((js*)t, "The C++ module failed to load during registration for the unload events.\n");
+        SetLoadErrorMessage((StringRoot*)t, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new EventHandler(OnDomainUnload));
     }
 
@@ -2225,10 +2225,10 @@ unsafe partial class SimApiModule
     {
         if (s_initialized != 0 && Interlocked.Exchange(ref s_uninitialized, 1) == 0)
         {
-            bool lastDomain = Interlocked.Decrement(ref ajj) == 0;
+            bool lastDomain = Interlocked.Decrement(ref s_domainCount) == 0;
             RunAppExitCallbacks();
             if (lastDomain)
-                bfl();
+                OnLastDomainUnload();
         }
     }
 
@@ -2236,15 +2236,15 @@ unsafe partial class SimApiModule
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void CleanupFailedLoad(
-        b.LanguageSupport* t,
+        CrtImplementationDetails.LanguageSupport* t,
         Exception innerException)
     {
         try
         {
-            bool lastDomain = Interlocked.Decrement(ref ajj) == 0;
+            bool lastDomain = Interlocked.Decrement(ref s_domainCount) == 0;
             RunAppExitCallbacks();
             if (lastDomain)
-                bfl();
+                OnLastDomainUnload();
         }
         catch (Exception nestedException)
         {
@@ -2253,54 +2253,54 @@ unsafe partial class SimApiModule
     }
 
     [SecurityCritical]
-    internal static b.LanguageSupport* LanguageSupportConstruct(
-        b.LanguageSupport* t)
+    internal static CrtImplementationDetails.LanguageSupport* LanguageSupportConstruct(
+        CrtImplementationDetails.LanguageSupport* t)
     {
-        AllocLoadErrorHandle((js*)t);
+        AllocLoadErrorHandle((StringRoot*)t);
         return t;
     }
 
     [SecurityCritical]
     internal static void LanguageSupportDestruct(
-        b.LanguageSupport* t)
+        CrtImplementationDetails.LanguageSupport* t)
     {
-        FreeLoadErrorHandle((js*)t);
+        FreeLoadErrorHandle((StringRoot*)t);
     }
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void LanguageSupportInitialize(
-        b.LanguageSupport* t)
+        CrtImplementationDetails.LanguageSupport* t)
     {
         bool domainCounted = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetLoadErrorMessage((js*)t, "The C++ module failed to load.\n");
+            SetLoadErrorMessage((StringRoot*)t, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref ajj);
+                Interlocked.Increment(ref s_domainCount);
                 domainCounted = true;
             }
 
-            bfi(t);
+            LanguageSupportInitializeCore(t);
         }
         catch (Exception exception)
         {
             if (domainCounted)
                 CleanupFailedLoad(t, exception);
-            ThrowModuleLoadException(GetLoadErrorMessage((js*)t), exception);
+            ThrowModuleLoadException(GetLoadErrorMessage((StringRoot*)t), exception);
         }
     }
 
     [SecuritySafeCritical]
     internal static string GetLoadErrorMessage(
-        js* t)
+        StringRoot* t)
     {
         var hGCHandle = new IntPtr(*(void**)t);
         var gchandle = (GCHandle)hGCHandle;
@@ -2309,8 +2309,8 @@ unsafe partial class SimApiModule
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static js* SetLoadErrorMessage(
-        js* t,
+    internal static StringRoot* SetLoadErrorMessage(
+        StringRoot* t,
         string anonymous_0)
     {
         var hGCHandle = new IntPtr(*(void**)t);
@@ -2322,7 +2322,7 @@ unsafe partial class SimApiModule
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void FreeLoadErrorHandle(
-        js* t)
+        StringRoot* t)
     {
         var hGCHandle = new IntPtr(*(void**)t);
         var gchandle = (GCHandle)hGCHandle;
@@ -2332,8 +2332,8 @@ unsafe partial class SimApiModule
 
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal static js* AllocLoadErrorHandle(
-        js* t)
+    internal static StringRoot* AllocLoadErrorHandle(
+        StringRoot* t)
     {
         object _Object = null;
         var hGCHandle = GCHandle.Alloc(_Object);
@@ -2374,7 +2374,7 @@ unsafe partial class SimApiModule
     {
         s_lockHandle = null;
 
-        bfy(obj);
+        AllocLockHandle(obj);
     }
 
     [SecurityCritical]
@@ -2382,7 +2382,7 @@ unsafe partial class SimApiModule
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLockInitialized()
     {
-        return bfz() != null;
+        return GetLockObject() != null;
     }
 
     [DebuggerStepThrough]
@@ -2403,7 +2403,7 @@ unsafe partial class SimApiModule
     {
         if (--s_lockRefCount == 0)
         {
-            bga();
+            FreeLockHandle();
         }
     }
 
@@ -2411,14 +2411,14 @@ unsafe partial class SimApiModule
     [SecurityCritical]
     internal static void EnterLock()
     {
-        Monitor.Enter(bfz());
+        Monitor.Enter(GetLockObject());
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void ExitLock()
     {
-        Monitor.Exit(bfz());
+        Monitor.Exit(GetLockObject());
     }
 
     [SecurityCritical]
@@ -2476,9 +2476,9 @@ unsafe partial class SimApiModule
         if (InitializeLock() == _Locked)
         {
             var __ptr = Marshal.AllocHGlobal(256);
-            alr = (delegate*<void>*)EncodePointer(__ptr.ToPointer());
-            alv = alr;
-            als = 32ul;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(__ptr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size_m = 32ul;
             _Result = 1;
         }
         return _Result;
@@ -2502,7 +2502,7 @@ unsafe partial class SimApiModule
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [SecurityCritical]

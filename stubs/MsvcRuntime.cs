@@ -11,20 +11,27 @@ namespace std
 {
     // std::string: the characters always on the heap, _Mysize of them and a terminating zero.
     [StructLayout(LayoutKind.Explicit, Size = 32)]
-    internal unsafe struct cq { [FieldOffset(0)] internal sbyte* _Ptr; [FieldOffset(16)] internal ulong _Mysize; [FieldOffset(24)] internal ulong _Myres; }
+    internal unsafe struct basic_string { [FieldOffset(0)] internal sbyte* _Ptr; [FieldOffset(16)] internal ulong _Mysize; [FieldOffset(24)] internal ulong _Myres; }
 
     // std::vector<std::unique_ptr<Node>>, std::vector<std::unique_ptr<Tag>>, std::vector<Tag*>, std::vector<Item>.
-    internal unsafe struct dh { internal dg* _Myfirst; internal dg* _Mylast; internal dg* _Myend; }
-    internal unsafe struct di { internal df* _Myfirst; internal df* _Mylast; internal df* _Myend; }
-    internal unsafe struct da { internal Tag** _Myfirst; internal Tag** _Mylast; internal Tag** _Myend; }
-    internal unsafe struct dm { internal Item* _Myfirst; internal Item* _Mylast; internal Item* _Myend; }
+    internal unsafe struct NodePtrVector { internal NodePtr* _Myfirst; internal NodePtr* _Mylast; internal NodePtr* _Myend; }
+    internal unsafe struct TagPtrVector { internal TagPtr* _Myfirst; internal TagPtr* _Mylast; internal TagPtr* _Myend; }
+    internal unsafe struct TagRawVector { internal Tag** _Myfirst; internal Tag** _Mylast; internal Tag** _Myend; }
+    internal unsafe struct ItemVector { internal Item* _Myfirst; internal Item* _Mylast; internal Item* _Myend; }
 
     // std::unique_ptr of Vector, of Matrix, of Tag, of Node, and of an array of unique_ptr<Vector>.
-    internal unsafe struct db { internal void* _Ptr; }
-    internal unsafe struct dc { internal void* _Ptr; }
-    internal unsafe struct df { internal void* _Ptr; }
-    internal unsafe struct dg { internal void* _Ptr; }
-    internal unsafe struct dl { internal db* _Ptr; }
+    internal unsafe struct VectorPtr { internal void* _Ptr; }
+    internal unsafe struct MatrixPtr { internal void* _Ptr; }
+    internal unsafe struct TagPtr { internal void* _Ptr; }
+    internal unsafe struct NodePtr { internal void* _Ptr; }
+    internal unsafe struct VectorArray { internal VectorPtr* _Ptr; }
+
+    // std::allocator of Item, of char, of unique_ptr<Node>, of unique_ptr<Tag> and of Tag*.
+    internal struct ItemAllocator { }
+    internal struct CharAllocator { }
+    internal struct NodePtrAllocator { }
+    internal struct TagPtrAllocator { }
+    internal struct TagRawAllocator { }
 
     internal struct _Container_base0 { }
     internal struct _Equal_allocators { }
@@ -36,8 +43,6 @@ namespace std
     internal struct _Zero_then_variadic_args_t { }
     internal struct bq { }
     internal struct cs { }
-    internal struct dn { }
-    internal struct en { }
     internal struct er { }
     internal struct ev { internal struct _Bxty { } }
     internal struct ex { }
@@ -47,9 +52,6 @@ namespace std
     internal struct fa { }
     internal struct fb { }
     internal struct fc { }
-    internal struct fd { }
-    internal struct fe { }
-    internal struct ff { }
     internal struct fg { }
     internal struct fh { }
     internal struct fi { }
@@ -63,7 +65,7 @@ namespace std
     internal struct hd { }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal enum Progress { NotStarted }
 
@@ -87,17 +89,14 @@ namespace b
 
     internal sealed class ThisModule { }
 
-    internal struct LanguageSupport { internal SimApiModule.js _loadErrorMessage; }
-}
+    internal struct LanguageSupport { internal SimApiModule.StringRoot _loadErrorMessage; }
 
-namespace d
-{
     internal struct __clr_placement_new_t { }
 }
 
 unsafe partial class SimApiModule
 {
-    internal struct js { internal void* _Handle; }
+    internal struct StringRoot { internal void* _Handle; }
     internal struct _s__ThrowInfo { }
     internal struct __std_exception_data { }
     internal struct _EXCEPTION_POINTERS { }
@@ -105,26 +104,26 @@ unsafe partial class SimApiModule
 
     #region std::string
 
-    internal static std.cq* asz(std.cq* t, sbyte* _Ptr)
+    internal static std.basic_string* StringConstruct(std.basic_string* t, sbyte* _Ptr)
     {
         ulong length = 0;
         while (_Ptr[length] != 0)
             length++;
-        t->_Ptr = CharAllocate((std.en*)t, length + 1);
+        t->_Ptr = CharAllocate((std.CharAllocator*)t, length + 1);
         CharMove(t->_Ptr, _Ptr, length + 1);
         t->_Mysize = length;
         t->_Myres = length;
         return t;
     }
 
-    internal static void auk(std.cq* t)
+    internal static void StringTidy(std.basic_string* t)
     {
         if (t->_Ptr != null)
             delete(t->_Ptr, t->_Myres + 1);
         *t = default;
     }
 
-    internal static std.cq* aus(std.cq* t, std.cq* _Right)
+    internal static std.basic_string* StringTakeContents(std.basic_string* t, std.basic_string* _Right)
     {
         *t = *_Right;
         *_Right = default;
@@ -134,22 +133,22 @@ unsafe partial class SimApiModule
     #endregion
     #region std::vector<Item>
 
-    internal static void aui(std.dm* t)
+    internal static void ItemVectorTidy(std.ItemVector* t)
     {
         for (Item* item = t->_Myfirst; item != t->_Mylast; item++)
-            auk(&item->text);
+            StringTidy(&item->text);
         if (t->_Myfirst != null)
             delete(t->_Myfirst, (ulong)(t->_Myend - t->_Myfirst) * 48ul);
         *t = default;
     }
 
-    internal static void bau(std.dm* t, ulong _Newcapacity)
+    internal static void ItemVectorReallocate(std.ItemVector* t, ulong _Newcapacity)
     {
         ulong capacity = (ulong)(t->_Myend - t->_Myfirst);
         if (_Newcapacity <= capacity)
             return;
         ulong size = (ulong)(t->_Mylast - t->_Myfirst);
-        Item* first = ItemAllocate((std.dn*)t, _Newcapacity);
+        Item* first = ItemAllocate((std.ItemAllocator*)t, _Newcapacity);
         if (t->_Myfirst != null)
         {
             Buffer.MemoryCopy(t->_Myfirst, first, _Newcapacity * 48ul, size * 48ul);
@@ -160,12 +159,12 @@ unsafe partial class SimApiModule
         t->_Myend = first + _Newcapacity;
     }
 
-    internal static void bat()
+    internal static void ThrowVectorTooLong()
     {
         throw new InvalidOperationException("vector too long");
     }
 
-    internal static Item* bcp(Item* _Dest, ulong _Count, std.dn* _Al)
+    internal static Item* ItemUninitializedValueConstruct(Item* _Dest, ulong _Count, std.ItemAllocator* _Al)
     {
         new Span<byte>(_Dest, checked((int)(_Count * 48ul))).Clear();
         return _Dest + _Count;
@@ -201,55 +200,55 @@ unsafe partial class SimApiModule
         t[0] = t[1] = t[2] = null;
     }
 
-    internal static void arg(std.dh* t, std.dg* _Val)
+    internal static void NodePtrVectorEmplaceBack(std.NodePtrVector* t, std.NodePtr* _Val)
     {
         PointerVectorPushBack((void***)t, NodePtrRelease(_Val));
     }
 
-    internal static void atm(std.dh* t)
+    internal static void NodePtrVectorTidy(std.NodePtrVector* t)
     {
-        for (std.dg* node = t->_Myfirst; node != t->_Mylast; node++)
+        for (std.NodePtr* node = t->_Myfirst; node != t->_Mylast; node++)
             NodePtrDestroy(node);
         PointerVectorFree((void***)t);
     }
 
-    internal static std.dg* azf(std.dg* _First, std.dg* _Last, std.dg* _Dest, std.fd* _Al)
+    internal static std.NodePtr* NodePtrUninitializedMove(std.NodePtr* _First, std.NodePtr* _Last, std.NodePtr* _Dest, std.NodePtrAllocator* _Al)
     {
         for (; _First != _Last; _First++, _Dest++)
             NodePtrMoveConstructAt(_Al, _Dest, _First);
         return _Dest;
     }
 
-    internal static void aro(std.di* t, std.df* _Val)
+    internal static void TagPtrVectorEmplaceBack(std.TagPtrVector* t, std.TagPtr* _Val)
     {
         PointerVectorPushBack((void***)t, TagPtrRelease(_Val));
     }
 
-    internal static void atu(std.di* t)
+    internal static void TagPtrVectorTidy(std.TagPtrVector* t)
     {
-        for (std.df* tag = t->_Myfirst; tag != t->_Mylast; tag++)
+        for (std.TagPtr* tag = t->_Myfirst; tag != t->_Mylast; tag++)
             TagPtrDestroy(tag);
         PointerVectorFree((void***)t);
     }
 
-    internal static std.df* azh(std.df* _First, std.df* _Last, std.df* _Dest, std.fe* _Al)
+    internal static std.TagPtr* TagPtrUninitializedMove(std.TagPtr* _First, std.TagPtr* _Last, std.TagPtr* _Dest, std.TagPtrAllocator* _Al)
     {
         for (; _First != _Last; _First++, _Dest++)
             TagPtrMoveConstructAt(_Al, _Dest, _First);
         return _Dest;
     }
 
-    internal static void arz(std.da* t, Tag** _Val)
+    internal static void TagRawVectorEmplaceBack(std.TagRawVector* t, Tag** _Val)
     {
         PointerVectorPushBack((void***)t, *_Val);
     }
 
-    internal static void aub(std.da* t)
+    internal static void TagRawVectorTidy(std.TagRawVector* t)
     {
         PointerVectorFree((void***)t);
     }
 
-    internal static Tag** azj(Tag** _First, Tag** _Last, Tag** _Dest, std.ff* _Al)
+    internal static Tag** TagRawUninitializedMove(Tag** _First, Tag** _Last, Tag** _Dest, std.TagRawAllocator* _Al)
     {
         for (; _First != _Last; _First++, _Dest++)
             TagRawConstructAt(_Al, _Dest, _First);
@@ -260,7 +259,7 @@ unsafe partial class SimApiModule
     #region Allocation
 
     // The vector deleting destructor of an array of unique_ptr<Vector>: its count stands before it.
-    internal static void* azl(std.db* t, uint __flags)
+    internal static void* VectorPtrArrayDelete(std.VectorPtr* t, uint __flags)
     {
         ulong* cookie = (ulong*)t - 1;
         for (ulong i = *cookie; i > 0; i--)
@@ -270,12 +269,12 @@ unsafe partial class SimApiModule
         return t;
     }
 
-    internal static void ann()
+    internal static void ThrowBadArrayNewLength()
     {
         throw new OverflowException("bad array new length");
     }
 
-    internal static void* bcd(ulong _Bytes)
+    internal static void* AllocateLarge(ulong _Bytes)
     {
         return @new(_Bytes);
     }
@@ -297,34 +296,34 @@ unsafe partial class SimApiModule
 
     internal static bool aji;
     internal static bool ajo;
-    internal static bool ajg;
-    internal static int ajj;
+    internal static bool s_startupFlag;
+    internal static int s_domainCount;
     internal static bool ajl;
-    internal static delegate*<void>* alr;
-    internal static delegate*<void>* alv;
-    internal static ulong als;
+    internal static delegate*<void>* __onexitbegin_m;
+    internal static delegate*<void>* __onexitend_m;
+    internal static ulong __exit_list_size_m;
     internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
     internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 
     internal static bool beq() { return false; }
     internal static bool ber() { return false; }
-    internal static void bfi(b.LanguageSupport* t) { }
-    internal static void beu() { }
-    internal static void bfl() { }
+    internal static void LanguageSupportInitializeCore(CrtImplementationDetails.LanguageSupport* t) { }
+    internal static void InitializeDefaultAppDomainCore() { }
+    internal static void OnLastDomainUnload() { }
     internal static void _app_exit_callback() { }
     internal static void _exit_callback() { }
 
-    internal static void bfy(object obj)
+    internal static void AllocLockHandle(object obj)
     {
         s_lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(obj)).ToPointer();
     }
 
-    internal static object bfz()
+    internal static object GetLockObject()
     {
         return s_lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(s_lockHandle)).Target;
     }
 
-    internal static void bga()
+    internal static void FreeLockHandle()
     {
         GCHandle.FromIntPtr(new IntPtr(s_lockHandle)).Free();
         s_lockHandle = null;

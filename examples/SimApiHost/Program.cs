@@ -81,7 +81,7 @@ unsafe class SimApiHost
         return 0;
     }
 
-    static void PrintNodes(std.dh* nodes, string indent, string parent)
+    static void PrintNodes(std.NodePtrVector* nodes, string indent, string parent)
     {
         for (ulong i = 0; i < (ulong)(nodes->_Mylast - nodes->_Myfirst); i++)
         {

@@ -14,7 +14,7 @@ namespace TALLADEX.Tests
                 return SimApiModule.simapi2_connectionOpen((sbyte*)szName, phConnection);
         }
 
-        private static SimApiModule.Node* Child(std.dh* nodes, string name)
+        private static SimApiModule.Node* Child(std.NodePtrVector* nodes, string name)
         {
             for (ulong i = 0; i < (ulong)(nodes->_Mylast - nodes->_Myfirst); i++)
             {
@@ -102,7 +102,7 @@ namespace TALLADEX.Tests
             fixed (simapi2_tag_struct** phTags = tags)
                 Assert.Equal(simapi2_status_enum.Success, SimApiModule.simapi2_connectionReadBatchData(hConnection, phTags, 2, (sbyte*)szBatch, &hVector));
 
-            std.dm* items = &SimApiModule.GetVector(hVector)->items;
+            std.ItemVector* items = &SimApiModule.GetVector(hVector)->items;
             Assert.Equal(2, items->_Mylast - items->_Myfirst);
             Assert.Equal(simapi2_value_type_enum.Missing, SimApiModule.simapi2_getValueType(Item(hVector, 0)));
             Assert.Equal(simapi2_value_type_enum.Missing, SimApiModule.simapi2_getValueType(Item(hVector, 1)));
