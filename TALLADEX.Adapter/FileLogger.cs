@@ -27,7 +27,7 @@ namespace TALLADEX.Adapter
                     || logLevel <= configuration.LogLevel)
                 {
                     string logFilePath = Misc.GetLogFilePath(configuration?.Name);
-                    ulong logMaxSize = (ulong)((configuration != null ? configuration.LogMaxSize : 10) * 1024 * 1024); // convert max size from MB to bytes
+                    ulong logMaxSize = (configuration != null ? configuration.LogMaxSize : 10) * 1024 * 1024; // convert max size from MB to bytes
                     try
                     {
                         if (logMaxSize > 0)

@@ -28,8 +28,7 @@ namespace TALLADEX.Adapter
             {
                 Stopwatch sw = Stopwatch.StartNew();
                 //getting the view model items below this node
-                var jsonToken = connection.GetCurrentToken();
-                string token = (jsonToken);
+                string token = connection.GetCurrentToken();
                 var client = new RestClient(connection.Configuration.ServerName);
                 var request = new RestRequest("/api/" + connection.Configuration.ApiVersion + "/viewModel/GetViewModelPaged", Method.GET);
                 request.UseDefaultCredentials = false;
@@ -53,8 +52,7 @@ namespace TALLADEX.Adapter
                     response = client.Execute(request);
                     jsonResponse = JObject.Parse(response.Content);
 
-                    jsonToken = (string)jsonResponse["Token"];
-                    token = (jsonToken);
+                    token = (string)jsonResponse["Token"];
                     connection.SetCurrentToken(token);
                     connection.SetTokenTimestamp(DateTime.UtcNow);
                     request = new RestRequest("/api/" + connection.Configuration.ApiVersion + "/viewModel/GetViewModelPaged", Method.GET);

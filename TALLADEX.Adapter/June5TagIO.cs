@@ -201,12 +201,9 @@ namespace TALLADEX.Adapter
             {
                 if ( data[tag.Value] == null && !node.GetisExtremValue())
                 {
-                    string[] one_tag_name = new string[1] { names[value_counter] };
-                    string[] one_tag_uid = new string[1] { uids[value_counter] };
-                    int back_in_time_interval = 0;
                     DateTime one_tag_begin = DateTime.UtcNow;
                     one_tag_begin = one_tag_begin.AddHours(node.Connection.Configuration.ServerTimeZone);
-                    string[] one_tag_value = Back_In_Time_First_Value(one_tag_name[0], one_tag_uid[0], back_in_time_interval, one_tag_begin.Subtract(BACK_IN_TIME_TIMESPAN), BACK_IN_TIME, DATA_KIND, RESOLUTION);
+                    string[] one_tag_value = Back_In_Time_First_Value(names[value_counter], uids[value_counter], 0, one_tag_begin.Subtract(BACK_IN_TIME_TIMESPAN), BACK_IN_TIME, DATA_KIND, RESOLUTION);
                         string tag_val = one_tag_value[1];
                         string t = one_tag_value[0];
                         if (t == "double")
@@ -239,9 +236,7 @@ namespace TALLADEX.Adapter
                 Stopwatch watch = Stopwatch.StartNew();
                 string DATA_KIND = "0";
                 int RESOLUTION = 0;
-                int lines = 0;
-
-                lines = data.Length;
+                int lines = data.Length;
                 List<double> last_step_value = new List<double>();
 
                 DateTime dt_TimeStamp = begin;
@@ -371,10 +366,7 @@ namespace TALLADEX.Adapter
                                         if (first_value == "")
                                         {
 
-                                            string[] one_tag_name = new string[1] { names[j] };
-                                            string[] one_tag_uid = new string[1] { uids[j] };
-                                            int back_in_time_interval = 0;
-                                            string[] one_tag_value = Back_In_Time_First_Value(one_tag_name[0], one_tag_uid[0], back_in_time_interval, begin.AddHours(node.Connection.Configuration.ServerTimeZone), begin_time, DATA_KIND, RESOLUTION);
+                                            string[] one_tag_value = Back_In_Time_First_Value(names[j], uids[j], 0, begin.AddHours(node.Connection.Configuration.ServerTimeZone), begin_time, DATA_KIND, RESOLUTION);
                                             first_value = one_tag_value[1];
                                             first_value_type = one_tag_value[0];
                                             if (first_value_type == "double")
@@ -476,10 +468,7 @@ namespace TALLADEX.Adapter
                                                 if (first_value == "")
                                                 {
 
-                                                    string[] one_tag_name = new string[1] { names[j] };
-                                                    string[] one_tag_uid = new string[1] { uids[j] };
-                                                    int back_in_time_interval = 0;
-                                                    string[] one_tag_value = Back_In_Time_First_Value(one_tag_name[0], one_tag_uid[0], back_in_time_interval, dt_TimeStamp3, begin.AddHours(node.Connection.Configuration.ServerTimeZone).Subtract(new TimeSpan(0, 0, node.Connection.Configuration.StartTimeQueryPadding)).ToString("yyyy-MM-ddTHH:mm:ss.000"), DATA_KIND, RESOLUTION);
+                                                    string[] one_tag_value = Back_In_Time_First_Value(names[j], uids[j], 0, dt_TimeStamp3, begin.AddHours(node.Connection.Configuration.ServerTimeZone).Subtract(new TimeSpan(0, 0, node.Connection.Configuration.StartTimeQueryPadding)).ToString("yyyy-MM-ddTHH:mm:ss.000"), DATA_KIND, RESOLUTION);
                                                     first_value = one_tag_value[1];
                                                     first_value_type = one_tag_value[0];
                                                     if (first_value_type == "double")
@@ -575,10 +564,7 @@ namespace TALLADEX.Adapter
                                                 if (first_value == "")
                                                 {
 
-                                                    string[] one_tag_name = new string[1] { names[j] };
-                                                    string[] one_tag_uid = new string[1] { uids[j] };
-                                                    int back_in_time_interval = 0;
-                                                    string[] one_tag_value = Back_In_Time_First_Value(one_tag_name[0], one_tag_uid[0], back_in_time_interval, dt_TimeStamp3, begin.AddHours(node.Connection.Configuration.ServerTimeZone).Subtract(new TimeSpan(0, 0, node.Connection.Configuration.StartTimeQueryPadding)).ToString("yyyy-MM-ddTHH:mm:ss.000"), DATA_KIND, RESOLUTION);
+                                                    string[] one_tag_value = Back_In_Time_First_Value(names[j], uids[j], 0, dt_TimeStamp3, begin.AddHours(node.Connection.Configuration.ServerTimeZone).Subtract(new TimeSpan(0, 0, node.Connection.Configuration.StartTimeQueryPadding)).ToString("yyyy-MM-ddTHH:mm:ss.000"), DATA_KIND, RESOLUTION);
                                                     first_value = one_tag_value[1];
                                                     first_value_type = one_tag_value[0];
                                                     if (first_value_type == "double")

@@ -30,7 +30,7 @@ namespace TALLADEX.Adapter
         }
 
         public INode GetNode(int nodeIndex) {
-            return (INode) (nodes[nodeIndex]);
+            return nodes[nodeIndex];
         }
 
         public int GetNumTags() {
@@ -38,7 +38,7 @@ namespace TALLADEX.Adapter
         }
 
         public ITag GetTag(int tagIndex) {
-            return (ITag) (tags[tagIndex]);
+            return tags[tagIndex];
         }
         
         public bool GetMaxNode(){
