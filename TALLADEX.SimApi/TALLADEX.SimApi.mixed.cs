@@ -26,8 +26,8 @@ partial class SimApiModule
             return new TimeManaged(0L, DateTimeKind.Utc);
 
         // UNIX time is based on UTC I think
-        var dateTime = new TimeManaged(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        return dateTime.AddTicks(timeUnix * 10000000);
+        var dateTime = TimeManaged.UnixEpoch;
+        return dateTime.AddTicks(timeUnix * TimeSpan.TicksPerSecond);
     }
 
     internal static TimeUnix ManagedTimeToUnixTime(TimeManaged timeManaged)
@@ -45,9 +45,9 @@ partial class SimApiModule
         // UNIX time is based on UTC I think
         var uniTime = timeManaged.ToUniversalTime();
 
-        var dateTime = new TimeManaged(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        var dateTime = TimeManaged.UnixEpoch;
         var diff = uniTime - dateTime;
-        var unix = diff.Ticks / 10000000;
+        var unix = diff.Ticks / TimeSpan.TicksPerSecond;
 
         return unix;
     }
@@ -343,8 +343,7 @@ unsafe partial class SimApiModule
 
         try
         {
-            var possiblyLoadedAssembly = Assembly.LoadFile(filePath);
-            return possiblyLoadedAssembly;
+            return Assembly.LoadFile(filePath);
         }
         catch (Exception)
         {
@@ -377,7 +376,7 @@ unsafe partial class SimApiModule
         if (hConnection != null)
         {
             ConnectionDestruct((Connection*)hConnection);
-            delete(hConnection, 32);
+            delete(hConnection, (ulong)sizeof(Connection));
         }
 
         return simapi2_status_enum.Success;
@@ -387,7 +386,7 @@ unsafe partial class SimApiModule
     {
         ConnectionDestruct(t);
         if ((__exflag & 1u) != 0u)
-            delete(t, 32);
+            delete(t, (ulong)sizeof(Connection));
         return t;
     }
 
@@ -399,8 +398,7 @@ unsafe partial class SimApiModule
     internal static simapi2_status_enum simapi2_connectionReadBatchData(CppConnection* hConnection, CppTag** phTags, uint uNumTags, sbyte* szBatch, CppVector** phVector)
     {
         // NOTE: This uses the current timestamp for what data should be acquired or created
-        var timeManaged = _time64(null);
-        return simapi2_connectionReadBatchDataEx(hConnection, phTags, uNumTags, szBatch, (int)timeManaged, phVector);
+        return simapi2_connectionReadBatchDataEx(hConnection, phTags, uNumTags, szBatch, (int)_time64(null), phVector);
     }
 
     internal static simapi2_status_enum simapi2_connectionWriteHistoricalData(CppConnection* hConnection, CppTag** phTags, uint uNumTags, TimeObservation timeObservation, CppVector* phVector)
@@ -430,11 +428,10 @@ unsafe partial class SimApiModule
 
     internal static simapi2_status_enum simapi2_vectorFree(CppVector* hVector)
     {
-        var vector = (Vector*)hVector;
         if (hVector != null)
         {
             ItemVectorTidy((std.ItemVector*)(hVector));
-            delete(hVector, 24);
+            delete(hVector, (ulong)sizeof(Vector));
         }
 
         return simapi2_status_enum.Success;
@@ -445,7 +442,7 @@ unsafe partial class SimApiModule
     {
         ItemVectorTidy((std.ItemVector*)t);
         if ((__exflag & 1u) != 0u)
-            delete(t, 24);
+            delete(t, (ulong)sizeof(Vector));
         return t;
     }
 
@@ -459,7 +456,7 @@ unsafe partial class SimApiModule
         if (szString == null || phString == null)
             return simapi2_status_enum.InvalidArgumentError;
 
-        var cppString = (String*)@new(32);
+        var cppString = (String*)@new((ulong)sizeof(String));
 
         var success = false;
         String* result;
@@ -472,7 +469,7 @@ unsafe partial class SimApiModule
         {
             if (!success)
             {
-                delete(cppString, 32);
+                delete(cppString, (ulong)sizeof(String));
             }
         }
 
@@ -528,9 +525,9 @@ unsafe partial class SimApiModule
         (*(void**)t) = null;
     }
 
-    internal static ConnectionRoot* ConnectionRootSet(ConnectionRoot* __this, TALLADEX.Adapter.Connection anonymous_0)
+    internal static ConnectionRoot* ConnectionRootSet(ConnectionRoot* __this, TALLADEX.Adapter.Connection connection)
     {
-        var hGCHandle = GCHandle.Alloc(anonymous_0);
+        var hGCHandle = GCHandle.Alloc(connection);
         var handle = (IntPtr)hGCHandle;
         (*(void**)__this) = handle.ToPointer();
         return __this;
@@ -549,7 +546,7 @@ unsafe partial class SimApiModule
         if (__ptr != null)
         {
             TagDestruct(__ptr);
-            delete(__ptr, 88);
+            delete(__ptr, (ulong)sizeof(Tag));
         }
     }
 
@@ -566,7 +563,7 @@ unsafe partial class SimApiModule
         if (__ptr != null)
         {
             NodeDestruct(__ptr);
-            delete(__ptr, 128);
+            delete(__ptr, (ulong)sizeof(Node));
         }
     }
 
@@ -625,9 +622,9 @@ unsafe partial class SimApiModule
         *(void**)hGCHandle = null;
     }
 
-    internal static NodeRoot* NodeRootSet(NodeRoot* __this, TALLADEX.Base.INode anonymous_0)
+    internal static NodeRoot* NodeRootSet(NodeRoot* __this, TALLADEX.Base.INode node)
     {
-        var hGCHandle = GCHandle.Alloc(anonymous_0);
+        var hGCHandle = GCHandle.Alloc(node);
         var handle = (IntPtr)hGCHandle;
         *(void**)__this = handle.ToPointer();
         return __this;
@@ -679,9 +676,9 @@ unsafe partial class SimApiModule
         *(void**)hGCHandle = null;
     }
 
-    internal static TagRoot* TagRootSet(TagRoot* __this, TALLADEX.Base.ITag anonymous_0)
+    internal static TagRoot* TagRootSet(TagRoot* __this, TALLADEX.Base.ITag tag)
     {
-        var hGCHandle = GCHandle.Alloc(anonymous_0);
+        var hGCHandle = GCHandle.Alloc(tag);
         var handle = (IntPtr)hGCHandle;
         *(void**)__this = handle.ToPointer();
         return __this;
@@ -714,7 +711,7 @@ unsafe partial class SimApiModule
         if (ptr != null)
         {
             ItemVectorTidy((std.ItemVector*)ptr);
-            delete(ptr, 24);
+            delete(ptr, (ulong)sizeof(Vector));
         }
     }
 
@@ -735,14 +732,14 @@ unsafe partial class SimApiModule
         std.ItemVector* t,
         ulong _Pos)
     {
-        return (Item*)(*(byte**)t + _Pos * 48ul);
+        return (Item*)(*(byte**)t + _Pos * (ulong)sizeof(Item));
     }
 
     internal static Item* ItemVectorAtConst(
         std.ItemVector* t,
         ulong _Pos)
     {
-        return (Item*)(*(byte**)t + _Pos * 48ul);
+        return (Item*)(*(byte**)t + _Pos * (ulong)sizeof(Item));
     }
 
     internal static void ItemVectorDestroy(std.ItemVector* t)
@@ -811,7 +808,7 @@ unsafe partial class SimApiModule
         if (_Ptr != null)
         {
             TagDestruct(_Ptr);
-            delete(_Ptr, 88);
+            delete(_Ptr, (ulong)sizeof(Tag));
         }
     }
 
@@ -828,7 +825,7 @@ unsafe partial class SimApiModule
         if (_Ptr != null)
         {
             NodeDestruct(_Ptr);
-            delete(_Ptr, 128);
+            delete(_Ptr, (ulong)sizeof(Node));
         }
     }
 
@@ -886,7 +883,7 @@ unsafe partial class SimApiModule
         if (_Ptr != null)
         {
             ItemVectorTidy((std.ItemVector*)_Ptr);
-            delete(_Ptr, 24);
+            delete(_Ptr, (ulong)sizeof(Vector));
         }
     }
 
@@ -929,7 +926,7 @@ unsafe partial class SimApiModule
     {
         TagDestruct(__this);
         if ((__exflag & 1u) != 0u)
-            delete(__this, 88);
+            delete(__this, (ulong)sizeof(Tag));
         return __this;
     }
 
@@ -939,7 +936,7 @@ unsafe partial class SimApiModule
     {
         NodeDestruct(__this);
         if ((__exflag & 1u) != 0u)
-            delete(__this, 128);
+            delete(__this, (ulong)sizeof(Node));
         return __this;
     }
 
@@ -1106,7 +1103,7 @@ unsafe partial class SimApiModule
     internal static ulong StringMaxSize(
         std.basic_string* t)
     {
-        return 9223372036854775807ul;
+        return long.MaxValue;
     }
 
     internal static sbyte* CharAllocate(
@@ -1498,7 +1495,7 @@ unsafe partial class SimApiModule
         if (old != null)
         {
             ItemVectorTidy((std.ItemVector*)old);
-            delete(old, 24);
+            delete(old, (ulong)sizeof(Vector));
         }
     }
 
@@ -1556,7 +1553,7 @@ unsafe partial class SimApiModule
     {
         if (_Count > 384307168202282325ul)
             ThrowBadArrayNewLength();
-        ulong _Bytes = _Count * 48ul;
+        ulong _Bytes = _Count * (ulong)sizeof(Item);
         void* _Ptr;
         if (_Bytes >= 4096ul)
         {
@@ -1854,7 +1851,7 @@ unsafe partial class SimApiModule
     {
         if (_Count > 384307168202282325ul)
             ThrowBadArrayNewLength();
-        return _Count * 48ul;
+        return _Count * (ulong)sizeof(Item);
     }
 
     internal static void* NodePtrScalarDelete(
@@ -1863,7 +1860,7 @@ unsafe partial class SimApiModule
     {
         NodePtrDestroy(t);
         if ((__exflag & 1u) != 0)
-            delete(t, 8);
+            delete(t, (ulong)sizeof(std.NodePtr));
         return t;
     }
 
@@ -1873,7 +1870,7 @@ unsafe partial class SimApiModule
     {
         TagPtrDestroy(t);
         if ((__exflag & 1u) != 0)
-            delete(t, 8);
+            delete(t, (ulong)sizeof(std.TagPtr));
         return t;
     }
 
@@ -2311,11 +2308,11 @@ unsafe partial class SimApiModule
     [DebuggerStepThrough]
     internal static StringRoot* SetLoadErrorMessage(
         StringRoot* t,
-        string anonymous_0)
+        string message)
     {
         var hGCHandle = new IntPtr(*(void**)t);
         var gchandle = (GCHandle)hGCHandle;
-        gchandle.Target = anonymous_0;
+        gchandle.Target = message;
         return t;
     }
 

@@ -138,7 +138,7 @@ unsafe partial class SimApiModule
         for (Item* item = t->_Myfirst; item != t->_Mylast; item++)
             StringTidy(&item->text);
         if (t->_Myfirst != null)
-            delete(t->_Myfirst, (ulong)(t->_Myend - t->_Myfirst) * 48ul);
+            delete(t->_Myfirst, (ulong)(t->_Myend - t->_Myfirst) * (ulong)sizeof(Item));
         *t = default;
     }
 
@@ -151,8 +151,8 @@ unsafe partial class SimApiModule
         Item* first = ItemAllocate((std.ItemAllocator*)t, _Newcapacity);
         if (t->_Myfirst != null)
         {
-            Buffer.MemoryCopy(t->_Myfirst, first, _Newcapacity * 48ul, size * 48ul);
-            delete(t->_Myfirst, capacity * 48ul);
+            Buffer.MemoryCopy(t->_Myfirst, first, _Newcapacity * (ulong)sizeof(Item), size * (ulong)sizeof(Item));
+            delete(t->_Myfirst, capacity * (ulong)sizeof(Item));
         }
         t->_Myfirst = first;
         t->_Mylast = first + size;
@@ -166,7 +166,7 @@ unsafe partial class SimApiModule
 
     internal static Item* ItemUninitializedValueConstruct(Item* _Dest, ulong _Count, std.ItemAllocator* _Al)
     {
-        new Span<byte>(_Dest, checked((int)(_Count * 48ul))).Clear();
+        new Span<byte>(_Dest, checked((int)(_Count * (ulong)sizeof(Item)))).Clear();
         return _Dest + _Count;
     }
 
