@@ -128,6 +128,7 @@ namespace TALLADEX.Adapter
                 }
                 else
                 {
+                    logger.LogMessage("TagIO.ReadCurrentData", "Read current data failed" + '\n' + "The server still asks to log in again after 4 log-ins", LogLevel.Error);
                     return;
                 }
             }
@@ -216,7 +217,7 @@ namespace TALLADEX.Adapter
                         }
                         else
                         {
-                            return;
+                            // no value in the look-back: the tag stays missing
                         }
                 }
                 value_counter++;
@@ -293,6 +294,10 @@ namespace TALLADEX.Adapter
                             {
                                 last_step_value.Add(this.ToDouble(jsonResponse2["ObjectList"][counter3]["Values"].Last["Value"]));
                             }
+                            else
+                            {
+                                last_step_value.Add(double.NaN);
+                            }
                         }
                         else
                         {
@@ -319,6 +324,7 @@ namespace TALLADEX.Adapter
                     }
                     else
                     {
+                        logger.LogMessage("TagIO.ReadHistoricalData", "Read historical data failed" + '\n' + "The server still asks to log in again after 4 log-ins", LogLevel.Error);
                         return;
                     }
                 }
@@ -379,7 +385,7 @@ namespace TALLADEX.Adapter
                                             }
                                             else
                                             {
-                                                return;
+                                                // no value before the range: the row stays missing
                                             }
                                         }
                                         else
@@ -507,7 +513,7 @@ namespace TALLADEX.Adapter
                                     //data found in timespan
                                     if (counter_max > 0)
                                     {
-                                        if (last_step_value[j] < max && !double.IsNaN(max))
+                                        if ((last_step_value[j] < max || double.IsNaN(last_step_value[j])) && !double.IsNaN(max))
                                         {
                                             row[tag.Value] = max;
                                         }
@@ -603,7 +609,7 @@ namespace TALLADEX.Adapter
                                     //data found in timespan
                                     if (counter_max > 0)
                                     {
-                                        if (last_step_value[j] > min && !double.IsNaN(min))
+                                        if ((last_step_value[j] > min || double.IsNaN(last_step_value[j])) && !double.IsNaN(min))
                                         {
                                             row[tag.Value] = min;
                                         }
