@@ -42,6 +42,7 @@ namespace TALLADEX.Adapter
                 {
                     if(count >4)
                     {
+                        logger.LogMessage("June5Node.June5Node", "Get Nodes from Talladex Failed for User:'" + connection.Configuration.UserName + "'!\nThe server still asks to log in again after 5 log-ins", LogLevel.Error);
                         return;
                     }
                     request = new RestRequest("/api/" + connection.Configuration.ApiVersion + "/auth/authenticate/", Method.POST);
