@@ -9,6 +9,7 @@ namespace TALLADEX.Adapter
     public class FileLogger : ILogger
     {
         private Configuration configuration;
+        private static readonly object writeLock = new object();
 
         public FileLogger(Configuration configuration)
         {
@@ -65,6 +66,7 @@ namespace TALLADEX.Adapter
         {
             try
             {
+                lock (writeLock) // one thread at a time: a second open of the log file would fail
                 using (FileStream lgOut = new FileStream(logFilePath, FileMode.Append))
                 using (StreamWriter lgWrt = new StreamWriter(lgOut, new UTF8Encoding()))
                 {
